@@ -27,7 +27,7 @@ namespace ScrumBoard
                 {
                     try
                     {
-                        Assembly.ReflectionOnlyLoad(assemblyName.FullName);
+                        Assembly.Load(assemblyName);
                     }
                     catch (Exception)
                     {
@@ -60,7 +60,7 @@ namespace ScrumBoard
                 rr.ShowDialog();
             }
             
-            ConnectToProject dlg = new ConnectToProject();
+            ScrumBoard.View.ConnectToProject dlg = new ScrumBoard.View.ConnectToProject();
             if (dlg.ShowDialog() == false)
             {
                 Shutdown();

@@ -26,7 +26,7 @@ namespace ScrumBoard.View
         private void HomePageRequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // Opens the link with the shell's default handler.
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
     }
 }

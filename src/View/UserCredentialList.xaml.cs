@@ -8,7 +8,7 @@ namespace ScrumBoard.View
     /// </summary>
     public partial class UserCredentialList : Window
     {
-        private ConnectToProject _connect;
+        private ScrumBoard.ViewModel.ConnectToProject _connect;
 
         internal UserCredentialList(ScrumBoard.ViewModel.ConnectToProject connect)
         {

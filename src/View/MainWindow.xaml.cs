@@ -13,14 +13,13 @@ namespace ScrumBoard.View {
     using System.Windows.Input;
     using System.Windows.Media.Animation;
     using System.Windows.Media.TextFormatting;
-    using Microsoft.Windows.Controls.Ribbon;
+    using System.Windows.Controls.Ribbon;
     
     
     /// <summary>
     /// MainWindow
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    public class MainWindow : Microsoft.Windows.Controls.Ribbon.RibbonWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class MainWindow : System.Windows.Controls.Ribbon.RibbonWindow {
         
         public static readonly System.Windows.DependencyProperty CurrentTaskScaleStateProperty = System.Windows.DependencyProperty.Register("CurrentTaskScaleState", typeof(ScrumBoard.View.TaskScaleState), typeof(ScrumBoard.View.MainWindow), new System.Windows.FrameworkPropertyMetadata(null));
 
@@ -37,14 +36,6 @@ namespace ScrumBoard.View {
         private ScrumBoard.View.TaskScaleState[] _taskScaleStates;
 
         private int _currentTaskScaleStateIndex;
-
-        internal ScrumBoard.View.MainWindow @this;
-        
-        internal System.Windows.Controls.Grid mainCanvas;
-        
-        internal System.Windows.Controls.Grid taskBoardCanvas;
-
-        private bool _contentLoaded;
 
         public ScrumBoard.View.TaskScaleState CurrentTaskScaleState {
             get {
@@ -364,7 +355,7 @@ namespace ScrumBoard.View {
         private void HelpButtonClick(object sender, System.Windows.RoutedEventArgs e)
         {
             if ((System.IO.File.Exists("ScrumBoard.chm") == true)) {
-                System.Diagnostics.Process.Start("ScrumBoard.chm");
+                System.Diagnostics.Process.Start(new ProcessStartInfo("ScrumBoard.chm") { UseShellExecute = true });
             }
 
             else {
@@ -380,12 +371,12 @@ namespace ScrumBoard.View {
         
         private void ProductPageButtonClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.product-site.example");
+            System.Diagnostics.Process.Start(new ProcessStartInfo("http://www.product-site.example") { UseShellExecute = true });
         }
         
         private void ContributeButtonClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("mailto:support@product-site.example");
+            System.Diagnostics.Process.Start(new ProcessStartInfo("mailto:support@product-site.example") { UseShellExecute = true });
         }
         
         private void ZoomInButtonClick(object sender, System.Windows.RoutedEventArgs e)
@@ -474,260 +465,6 @@ namespace ScrumBoard.View {
             ScrumBoard.ViewModel.MainWindow mainWindow = ((ScrumBoard.ViewModel.MainWindow)(this.Resources["MainWindow"]));
             System.Windows.Controls.ComboBox comboBox = ((System.Windows.Controls.ComboBox)(sender));
             comboBox.Text = mainWindow.HolidayStatus;
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/ScrumBoard;component/view/mainwindow.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\..\view\mainwindow.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.@this = ((ScrumBoard.View.MainWindow)(target));
-
-            #line 35 "..\..\..\..\view\mainwindow.xaml"
-            this.@this.Closed += new System.EventHandler(this.WindowClosed);
-
-            #line default
-            #line hidden
-            return;
-            case 2:
-
-            #line 69 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.Popup)(target)).MouseLeave += new System.Windows.Input.MouseEventHandler(this.TaskItemMouseLeave);
-
-            #line default
-            #line hidden
-            return;
-            case 3:
-
-            #line 75 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.SetProgressButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 4:
-
-            #line 83 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.RemoveTaskButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 9:
-            this.mainCanvas = ((System.Windows.Controls.Grid)(target));
-            return;
-            case 10:
-
-            #line 136 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.ConnectButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 11:
-
-            #line 137 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.CheckUpdateButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 12:
-
-            #line 145 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.ProductPageButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 13:
-
-            #line 152 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.ContributeButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 14:
-
-            #line 158 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.HelpButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 15:
-
-            #line 159 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.ExitButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 16:
-
-            #line 220 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.ComboBox)(target)).DropDownClosed += new System.EventHandler(this.HolidayComboBoxDropDownClosed);
-
-            #line default
-            #line hidden
-            return;
-            case 17:
-
-            #line 266 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.ButtonBase)(target)).Click += new System.Windows.RoutedEventHandler(this.ChartButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 18:
-
-            #line 267 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.ButtonBase)(target)).Click += new System.Windows.RoutedEventHandler(this.RefreshButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 19:
-
-            #line 268 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.ButtonBase)(target)).Click += new System.Windows.RoutedEventHandler(this.DescriptionButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 20:
-
-            #line 273 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.ButtonBase)(target)).Click += new System.Windows.RoutedEventHandler(this.AddTaskButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 21:
-
-            #line 276 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.ButtonBase)(target)).Click += new System.Windows.RoutedEventHandler(this.RefreshTasksButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 22:
-
-            #line 360 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.ButtonBase)(target)).Click += new System.Windows.RoutedEventHandler(this.ZoomInButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 23:
-
-            #line 361 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Primitives.ButtonBase)(target)).Click += new System.Windows.RoutedEventHandler(this.ZoomOutButtonClick);
-
-            #line default
-            #line hidden
-            return;
-            case 24:
-            this.taskBoardCanvas = ((System.Windows.Controls.Grid)(target));
-            return;
-            }
-            this._contentLoaded = true;
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 5:
-            System.Windows.EventSetter w1 = new System.Windows.EventSetter();
-            w1.Event = System.Windows.UIElement.PreviewMouseMoveEvent;
-            w1.Handler = new System.Windows.Input.MouseEventHandler(this.TaskItemMouseMove);
-            ((System.Windows.Style)(target)).Setters.Add(w1);
-            System.Windows.EventSetter w2 = new System.Windows.EventSetter();
-            w2.Event = System.Windows.UIElement.MouseEnterEvent;
-            w2.Handler = new System.Windows.Input.MouseEventHandler(this.TaskItemMouseEnter);
-            ((System.Windows.Style)(target)).Setters.Add(w2);
-            System.Windows.EventSetter w3 = new System.Windows.EventSetter();
-            w3.Event = System.Windows.UIElement.MouseLeaveEvent;
-            w3.Handler = new System.Windows.Input.MouseEventHandler(this.TaskItemMouseLeave);
-            ((System.Windows.Style)(target)).Setters.Add(w3);
-            break;
-            case 6:
-            
-            #line 102 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.ItemsControl)(target)).DragEnter += new System.Windows.DragEventHandler(this.TaskGroupItemDragOver);
-            
-            #line default
-            #line hidden
-            
-            #line 102 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.ItemsControl)(target)).DragOver += new System.Windows.DragEventHandler(this.TaskGroupItemDragOver);
-            
-            #line default
-            #line hidden
-            
-            #line 102 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.ItemsControl)(target)).Drop += new System.Windows.DragEventHandler(this.TaskGroupItemDrop);
-            
-            #line default
-            #line hidden
-            break;
-            case 7:
-            
-            #line 202 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.Grid)(target)).PreviewMouseMove += new System.Windows.Input.MouseEventHandler(this.UserStoryMouseMove);
-            
-            #line default
-            #line hidden
-            break;
-            case 8:
-            
-            #line 214 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.ListBox)(target)).DragEnter += new System.Windows.DragEventHandler(this.BacklogItemDragOver);
-            
-            #line default
-            #line hidden
-            
-            #line 214 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.ListBox)(target)).DragOver += new System.Windows.DragEventHandler(this.BacklogItemDragOver);
-            
-            #line default
-            #line hidden
-            
-            #line 214 "..\..\..\..\view\mainwindow.xaml"
-            ((System.Windows.Controls.ListBox)(target)).Drop += new System.Windows.DragEventHandler(this.BacklogItemDrop);
-            
-            #line default
-            #line hidden
-            break;
-            }
         }
     }
 }
