@@ -54,22 +54,19 @@ namespace Microsoft.TeamFoundation.Client
             ServerSetup server = ServerSetup.Find(_uri);
             if (server == null)
             {
-                throw new WebException("TF31002: Unable to connect to this Team Foundation Server: " + _uri + ". No server answers at this address.");
+                throw new WebException("Unable to connect to this Team Foundation Server: " + _uri + ". No server answers at this address.");
             }
             ICredentials failed = null;
             // The provider is asked at most three times.
             for (int attempt = 0; attempt < 3; attempt++)
             {
-                ICredentials credentials = _provider == null ? null : _provider.GetCredentials(_uri, failed);
+                ICredentials credentials = _provider.GetCredentials(_uri, failed);
                 bool accepted = credentials == null
                     ? server.AcceptsWindowsUser
                     : server.Accepts(credentials.GetCredential(_uri, "Basic"));
                 if (accepted)
                 {
-                    if (_provider != null)
-                    {
-                        _provider.NotifyCredentialsAuthenticated(_uri);
-                    }
+                    _provider.NotifyCredentialsAuthenticated(_uri);
                     _server = server;
                     return;
                 }
@@ -79,7 +76,7 @@ namespace Microsoft.TeamFoundation.Client
                 }
                 failed = credentials;
             }
-            throw new UnauthorizedAccessException("TF30063: You are not authorized to access " + _uri + " (401 Unauthorized).");
+            throw new UnauthorizedAccessException("You are not authorized to access " + _uri + " (401 Unauthorized).");
         }
 
         /// <summary>
@@ -103,7 +100,7 @@ namespace Microsoft.TeamFoundation.Client
             CollectionSetup collection = _server.Collections.FirstOrDefault(c => c.Id == collectionId);
             if (collection == null)
             {
-                throw new ArgumentException("TF30002: No project collection has the id " + collectionId + ".");
+                throw new ArgumentException("No project collection has the id " + collectionId + ".");
             }
             return new TfsTeamProjectCollection(collection);
         }

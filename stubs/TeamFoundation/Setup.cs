@@ -38,14 +38,6 @@ namespace TeamFoundation.StandIn
             return server;
         }
 
-        public static void Unregister(Uri address)
-        {
-            lock (Servers)
-            {
-                Servers.Remove(Key(address));
-            }
-        }
-
         internal static ServerSetup Find(Uri address)
         {
             ServerSetup server;
@@ -142,11 +134,6 @@ namespace TeamFoundation.StandIn
         internal ProjectSetup(Project project)
         {
             _project = project;
-        }
-
-        public string Name
-        {
-            get { return _project.Name; }
         }
 
         /// <summary>

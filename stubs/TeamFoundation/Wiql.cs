@@ -11,8 +11,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     /// <summary>
     /// Turns "SELECT ... FROM WorkItems [WHERE ...]" into a test on a work item's field values.
     /// The WHERE clause has [Field] = value and [Field] &lt;&gt; value, AND, OR and parentheses; a
-    /// value is a 'quoted' text, a number or an @name from the context. The SELECT list is not
-    /// used: every field is loaded.
+    /// value is a 'quoted' text, a number or an @name from the context, compared as text ignoring
+    /// case. The SELECT list is not used: every field is loaded.
     /// </summary>
     internal sealed class Wiql
     {
@@ -100,7 +100,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             {
                 object actual;
                 values.TryGetValue(name, out actual);
-                return Same(Text(actual), expected) == equal;
+                return string.Equals(Text(actual), expected, StringComparison.OrdinalIgnoreCase) == equal;
             };
         }
 
@@ -126,18 +126,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                 return token;
             }
             throw Error("bad value " + token);
-        }
-
-        // Numbers compare by value, texts ignoring case.
-        private static bool Same(string a, string b)
-        {
-            double x, y;
-            if (double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out x)
-                && double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out y))
-            {
-                return x == y;
-            }
-            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         }
 
         private static string Text(object value)
@@ -174,7 +162,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
         private Exception Error(string problem)
         {
-            return new ArgumentException("TF51005: The query is not valid WIQL: " + problem + ".");
+            return new ArgumentException("The query is not valid WIQL: " + problem + ".");
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                 { "Area Path", type.Project.Name }, { "Area ID", type.Project.Id }
             };
             Fields = new FieldCollection(type, _values, _changed);
-            WorkItemLinks = new WorkItemLinkCollection();
+            WorkItemLinks = new Collection<WorkItemLink>();
             Reset();
         }
 
@@ -42,16 +42,16 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
         public WorkItemType Type { get; private set; }
         public FieldCollection Fields { get; private set; }
-        public WorkItemLinkCollection WorkItemLinks { get; private set; }
+        public Collection<WorkItemLink> WorkItemLinks { get; private set; }
 
         public Project Project
         {
             get { return Type.Project; }
         }
 
-        public RevisionCollection Revisions
+        public ReadOnlyCollection<Revision> Revisions
         {
-            get { return new RevisionCollection(_stored == null ? new List<Revision>() : _stored.Revisions); }
+            get { return (_stored == null ? new List<Revision>() : _stored.Revisions).AsReadOnly(); }
         }
 
         public int Id
@@ -142,7 +142,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             if (!IsValid())
             {
-                throw new InvalidOperationException("TF26201: This work item has unsupported fields, or user does not have permissions.");
+                throw new InvalidOperationException("This work item has unsupported fields, or user does not have permissions.");
             }
             CollectionSetup collection = Project.Collection;
             lock (collection)
@@ -304,10 +304,5 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
         public WorkItemLinkTypeEnd LinkTypeEnd { get; private set; }
         public int TargetId { get; private set; }
-    }
-
-    public sealed class WorkItemLinkCollection : Collection<WorkItemLink>
-    {
-        internal WorkItemLinkCollection() { }
     }
 }

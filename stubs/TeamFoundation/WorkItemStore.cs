@@ -20,22 +20,22 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             _collection = collection;
         }
 
-        public ProjectCollection Projects
+        public NamedCollection<Project> Projects
         {
-            get { return new ProjectCollection(_collection.Projects); }
+            get { return new NamedCollection<Project>(_collection.Projects, p => p.Name); }
         }
 
         /// <summary>
         /// Every field of the collection's types, each allowing what any type allows.
         /// </summary>
-        public FieldDefinitionCollection FieldDefinitions
+        public NamedCollection<FieldDefinition> FieldDefinitions
         {
             get
             {
                 var fields = _collection.Projects.SelectMany(p => p.WorkItemTypes).SelectMany(t => t.FieldDefinitions)
                     .GroupBy(f => f.Name, StringComparer.OrdinalIgnoreCase)
                     .Select(g => new FieldDefinition(g.Key, g.SelectMany(f => f.AllowedValues).Distinct()));
-                return new FieldDefinitionCollection(fields.ToList());
+                return new NamedCollection<FieldDefinition>(fields.ToList(), f => f.Name);
             }
         }
 
@@ -49,7 +49,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         /// </summary>
         public WorkItemCollection Query(string wiql, IDictionary context)
         {
-            FieldDefinitionCollection fields = FieldDefinitions;
+            NamedCollection<FieldDefinition> fields = FieldDefinitions;
             Func<IDictionary<string, object>, bool> where = Wiql.Parse(wiql, context, fields.Contains);
             lock (_collection)
             {
@@ -78,13 +78,13 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             Id = id;
             Name = name;
             WorkItemTypes = new WorkItemTypeCollection(Types);
-            IterationRootNodes = new NodeCollection(Iterations);
+            IterationRootNodes = Iterations.AsReadOnly();
         }
 
         public int Id { get; private set; }
         public string Name { get; private set; }
         public WorkItemTypeCollection WorkItemTypes { get; private set; }
-        public NodeCollection IterationRootNodes { get; private set; }
+        public ReadOnlyCollection<Node> IterationRootNodes { get; private set; }
 
         /// <summary>
         /// The iteration node at a full path, or null; the root (the project's own path) has none.
@@ -120,13 +120,13 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             Id = id;
             Name = name;
             Path = path;
-            ChildNodes = new NodeCollection(Children);
+            ChildNodes = Children.AsReadOnly();
         }
 
         public int Id { get; private set; }
         public string Name { get; private set; }
         public string Path { get; private set; }
-        public NodeCollection ChildNodes { get; private set; }
+        public ReadOnlyCollection<Node> ChildNodes { get; private set; }
     }
 
     public sealed class WorkItemType
@@ -144,7 +144,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             Project = project;
             Name = name;
-            FieldDefinitions = new FieldDefinitionCollection(_fields);
+            FieldDefinitions = new NamedCollection<FieldDefinition>(_fields, f => f.Name);
             foreach (string field in SystemFields)
             {
                 Define(field, new string[0]);
@@ -153,7 +153,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
         public string Name { get; private set; }
         public Project Project { get; private set; }
-        public FieldDefinitionCollection FieldDefinitions { get; private set; }
+        public NamedCollection<FieldDefinition> FieldDefinitions { get; private set; }
 
         /// <summary>
         /// Adds a field, or replaces the allowed values of one it has.
@@ -198,16 +198,16 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
         private WorkItemLinkTypeCollection()
         {
-            LinkTypeEnds = new WorkItemLinkTypeEndCollection(new List<WorkItemLinkTypeEnd> { WorkItemLinkTypeEnd.Child });
+            LinkTypeEnds = new NamedCollection<WorkItemLinkTypeEnd>(new[] { WorkItemLinkTypeEnd.Child }, e => e.Name);
         }
 
-        public WorkItemLinkTypeEndCollection LinkTypeEnds { get; private set; }
+        public NamedCollection<WorkItemLinkTypeEnd> LinkTypeEnds { get; private set; }
     }
 
     /// <summary>
     /// A read-only list whose items are also found by name, ignoring case.
     /// </summary>
-    public abstract class NamedCollection<T> : ReadOnlyCollection<T> where T : class
+    public class NamedCollection<T> : ReadOnlyCollection<T> where T : class
     {
         private readonly Func<T, string> _name;
 
@@ -228,16 +228,11 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                 T item = this.FirstOrDefault(i => string.Equals(_name(i), name, StringComparison.OrdinalIgnoreCase));
                 if (item == null)
                 {
-                    throw new KeyNotFoundException("TF26027: '" + name + "' does not exist.");
+                    throw new KeyNotFoundException("'" + name + "' does not exist.");
                 }
                 return item;
             }
         }
-    }
-
-    public sealed class ProjectCollection : NamedCollection<Project>
-    {
-        internal ProjectCollection(IList<Project> items) : base(items, p => p.Name) { }
     }
 
     public sealed class WorkItemTypeCollection : NamedCollection<WorkItemType>
@@ -245,28 +240,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         internal WorkItemTypeCollection(IList<WorkItemType> items) : base(items, t => t.Name) { }
     }
 
-    public sealed class FieldDefinitionCollection : NamedCollection<FieldDefinition>
-    {
-        internal FieldDefinitionCollection(IList<FieldDefinition> items) : base(items, f => f.Name) { }
-    }
-
-    public sealed class WorkItemLinkTypeEndCollection : NamedCollection<WorkItemLinkTypeEnd>
-    {
-        internal WorkItemLinkTypeEndCollection(IList<WorkItemLinkTypeEnd> items) : base(items, e => e.Name) { }
-    }
-
-    public sealed class NodeCollection : ReadOnlyCollection<Node>
-    {
-        internal NodeCollection(IList<Node> items) : base(items) { }
-    }
-
     public sealed class WorkItemCollection : ReadOnlyCollection<WorkItem>
     {
         internal WorkItemCollection(IList<WorkItem> items) : base(items) { }
-    }
-
-    public sealed class RevisionCollection : ReadOnlyCollection<Revision>
-    {
-        internal RevisionCollection(IList<Revision> items) : base(items) { }
     }
 }

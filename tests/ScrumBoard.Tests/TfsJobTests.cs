@@ -47,13 +47,14 @@ namespace ScrumBoard.Tests
             Add(agile, "User Story", "Reports", null, "State", "Resolved");
             Add(agile, "Bug", "Crash on login", "Sprint 1", "State", "Active", "Repro Steps", "<p>Press Enter</p>");
             Add(agile, "Bug", "Typo", null, "State", "Active");
-            Add(agile, "Task", "Design form", "Sprint 1", "State", "Active", "Reason", "New", "Remaining Work", 4.0, "Completed Work", 0.0, "Activity", "Design");
+            Add(agile, "Task", "Design form", "Sprint 1", "State", "Active", "Remaining Work", 4.0, "Completed Work", 0.0, "Activity", "Design");
             Add(agile, "Task", "Code form", "Sprint 1", "State", "Active", "Reason", "New", "Remaining Work", 3.0, "Completed Work", 2.0, "Assigned To", "Alice Smith");
             Add(agile, "Task", "Review form", "Sprint 1", "State", "Closed", "Reason", "Completed", "Remaining Work", 0.0);
             Link("Log in", "Design form", "Code form", "Review form");
 
             ProjectSetup scrum = _collection.AddProject("Scrum");
-            scrum.AddIteration(@"Release 1\Sprint 1");
+            const string S1 = @"Release 1\Sprint 1";
+            scrum.AddIteration(S1);
             scrum.AddIteration(@"Release 1\Sprint 2");
             string[] states = { "New", "Approved", "Committed", "Done", "Removed" };
             scrum.AddType("Product Backlog Item").Field("State", states).Field("Backlog Priority").Field("Description HTML")
@@ -62,18 +63,18 @@ namespace ScrumBoard.Tests
             scrum.AddType("Task").Field("State", "To Do", "In Progress", "Done", "Removed")
                 .Field("Reason", "New task", "Work started", "Work finished", "Work stopped", "Additional work found", "Removed from the backlog")
                 .Field("Remaining Work").Field("Blocked", "Yes").Field("Activity", Activities).Field("Assigned To", Users);
-            Add(scrum, "Product Backlog Item", "Checkout", @"Release 1\Sprint 1", "State", "Committed", "Backlog Priority", 10.0,
+            Add(scrum, "Product Backlog Item", "Checkout", S1, "State", "Committed", "Backlog Priority", 10.0,
                 "Description HTML", "<p>Pay</p>", "Acceptance Criteria", "<ul><li>Paid</li></ul>");
-            Add(scrum, "Product Backlog Item", "Cart", @"Release 1\Sprint 1", "State", "Committed", "Backlog Priority", 5.0);
+            Add(scrum, "Product Backlog Item", "Cart", S1, "State", "Committed", "Backlog Priority", 5.0);
             Add(scrum, "Product Backlog Item", "Gift cards", @"Release 1\Sprint 2", "State", "New");
             Add(scrum, "Product Backlog Item", "Wishlist", null, "State", "New", "Backlog Priority", 20.0);
             Add(scrum, "Product Backlog Item", "Coupons", null, "State", "Done");
-            Add(scrum, "Bug", "Wrong total", @"Release 1\Sprint 1", "State", "Committed", "Repro Steps", "<p>Add two</p>");
+            Add(scrum, "Bug", "Wrong total", S1, "State", "Committed", "Repro Steps", "<p>Add two</p>");
             Add(scrum, "Bug", "Slow page", null, "State", "New");
-            Add(scrum, "Task", "Add button", @"Release 1\Sprint 1", "State", "To Do", "Reason", "New task", "Remaining Work", 2.0);
-            Add(scrum, "Task", "Call bank", @"Release 1\Sprint 1", "State", "In Progress", "Reason", "Work started", "Remaining Work", 5.0, "Activity", "Development");
-            Add(scrum, "Task", "Write receipt", @"Release 1\Sprint 1", "State", "Done", "Reason", "Work finished", "Remaining Work", 0.0);
-            Add(scrum, "Task", "Fax receipt", @"Release 1\Sprint 1", "State", "Removed", "Reason", "Removed from the backlog", "Remaining Work", 0.0);
+            Add(scrum, "Task", "Add button", S1, "State", "To Do", "Reason", "New task", "Remaining Work", 2.0);
+            Add(scrum, "Task", "Call bank", S1, "State", "In Progress", "Reason", "Work started", "Remaining Work", 5.0, "Activity", "Development");
+            Add(scrum, "Task", "Write receipt", S1, "State", "Done", "Reason", "Work finished", "Remaining Work", 0.0);
+            Add(scrum, "Task", "Fax receipt", S1, "State", "Removed", "Reason", "Removed from the backlog", "Remaining Work", 0.0);
             Link("Checkout", "Add button", "Call bank", "Write receipt", "Fax receipt");
         }
 
@@ -95,18 +96,28 @@ namespace ScrumBoard.Tests
             }
         }
 
+        private static string Sprint(string project)
+        {
+            return project == "Agile" ? @"Agile\Sprint 1" : @"Scrum\Release 1\Sprint 1";
+        }
+
+        private static string Story(string project)
+        {
+            return project == "Agile" ? "Log in" : "Checkout";
+        }
+
         /// <summary>
-        /// Connects as alice and opens the project and iteration (null: the root) as the Connect
-        /// dialog and the iteration choice leave them.
+        /// Connects as alice and opens the project and iteration (by default its first sprint) as
+        /// the Connect dialog and the iteration choice leave them.
         /// </summary>
-        private static IProjectCollection Open(string project, string iteration)
+        private static IProjectCollection Open(string project, string iteration = null)
         {
             Configuration config = Configuration.Instance;
             config.ActiveUser = new NetworkCredential("alice", "secret", "CORP");
             Assert.Null(config.Connect(Address));
             IProjectCollection pc = config.Collections.Single();
             pc.ActiveProject = project;
-            pc.ActiveIteration = pc.FindIteration(iteration == null ? project : project + @"\" + iteration);
+            pc.ActiveIteration = pc.FindIteration(iteration ?? Sprint(project));
             config.ActiveCollection = pc;
             UserItem.UpdateUserList();
             return pc;
@@ -134,6 +145,16 @@ namespace ScrumBoard.Tests
             return board;
         }
 
+        // The titles of the tasks in an iteration, read from the store (task descriptors have no
+        // iteration).
+        private static string TasksIn(IProjectCollection pc, string path)
+        {
+            WorkItemStore store = ((ScrumBoard.Model.TFS.ProjectCollection)pc).Store;
+            var context = new Dictionary<string, object> { { "path", path } };
+            WorkItemCollection tasks = store.Query("Select [Title] From WorkItems Where [Work Item Type] = 'Task' AND [Iteration Path] = @path", context);
+            return string.Join(",", tasks.Select(t => t.Title).OrderBy(t => t));
+        }
+
         private static string Titles(IEnumerable<IWorkItemDescriptor> items)
         {
             return string.Join(",", items.OrderBy(i => i.StackRank).Select(i => i.Title));
@@ -143,7 +164,7 @@ namespace ScrumBoard.Tests
         [Fact]
         public void Connect_WithTheRightPassword_ListsCollectionAndProjects()
         {
-            IProjectCollection pc = Open("Agile", null);
+            IProjectCollection pc = Open("Agile", "Agile");
             Assert.False(Configuration.Instance.IsDemoMode);
             Assert.Equal("DefaultCollection", pc.Name);
             Assert.Equal("localhost", pc.Server);
@@ -176,14 +197,14 @@ namespace ScrumBoard.Tests
 
         // Job 6: the iteration tree, and the backlogs of each template, by rank, or their bugs.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Sprint 1,Sprint 2", "Sign out,Log in", "Profile,Search", "Crash on login", "Typo")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Release 1", "Cart,Checkout", "Wishlist", "Wrong total", "Slow page")]
-        public void Backlogs_OfEachTemplate_ListOpenItemsByRank(string project, string iteration, string tree,
+        [InlineData("Agile", "Sprint 1,Sprint 2", "Sign out,Log in", "Profile,Search", "Crash on login", "Typo")]
+        [InlineData("Scrum", "Release 1", "Cart,Checkout", "Wishlist", "Wrong total", "Slow page")]
+        public void Backlogs_OfEachTemplate_ListOpenItemsByRank(string project, string tree,
             string iterationItems, string productItems, string iterationBugs, string productBugs)
         {
-            IProjectCollection pc = Open(project, iteration);
+            IProjectCollection pc = Open(project);
             Assert.Equal(tree, string.Join(",", pc.Iterations.Select(i => i.Name)));
-            Assert.Equal(project + @"\" + iteration, pc.ActiveIteration.Path);
+            Assert.Equal(Sprint(project), pc.ActiveIteration.Path);
             Assert.Same(pc.RootIteration, pc.FindIteration(project));
             Assert.Equal(iterationItems, Titles(pc.GetIterationBacklog()));
             Assert.Equal(productItems, Titles(pc.GetProductBacklog()));
@@ -203,12 +224,12 @@ namespace ScrumBoard.Tests
 
         // Job 15: the description and acceptance criteria of each template and of a bug.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Log in", "<pre style='word-wrap:break-word;font-family:sans-serif';>Users sign in.</pre>", "")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout", "<p>Pay</p>", "<ul><li>Paid</li></ul>")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Wrong total", "<p>Add two</p>", "")]
-        public void Description_IsHtml_ForEachTemplateAndForBugs(string project, string iteration, string title, string description, string criteria)
+        [InlineData("Agile", "Log in", "<pre style='word-wrap:break-word;font-family:sans-serif';>Users sign in.</pre>", "")]
+        [InlineData("Scrum", "Checkout", "<p>Pay</p>", "<ul><li>Paid</li></ul>")]
+        [InlineData("Scrum", "Wrong total", "<p>Add two</p>", "")]
+        public void Description_IsHtml_ForEachTemplateAndForBugs(string project, string title, string description, string criteria)
         {
-            IProjectCollection pc = Open(project, iteration);
+            IProjectCollection pc = Open(project);
             Configuration.Instance.IsShowBugs = title == "Wrong total";
             try
             {
@@ -224,14 +245,14 @@ namespace ScrumBoard.Tests
 
         // Job 7: an item's tasks in the three columns, removed ones hidden.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Log in", "Design form", "Code form", "Review form", "Remaining Work: 4", "Remaining Work: 3")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout", "Add button", "Call bank", "Write receipt", "Remaining Work: 2", "Remaining Work: 5")]
-        public void ItemTasks_FillTheThreeColumns(string project, string iteration, string title,
+        [InlineData("Agile", "Design form", "Code form", "Review form", "Remaining Work: 4", "Remaining Work: 3")]
+        [InlineData("Scrum", "Add button", "Call bank", "Write receipt", "Remaining Work: 2", "Remaining Work: 5")]
+        public void ItemTasks_FillTheThreeColumns(string project,
             string notStarted, string inProgress, string completed, string notStartedTotal, string inProgressTotal)
         {
-            IProjectCollection pc = Open(project, iteration);
+            IProjectCollection pc = Open(project);
             List<TaskItem> tasks;
-            TaskContainer board = Board(pc, Item(pc, title), out tasks);
+            TaskContainer board = Board(pc, Item(pc, Story(project)), out tasks);
             Assert.Equal(new[] { notStarted }, board.NotStartedTasks.Tasks.Select(t => t.Title));
             Assert.Equal(new[] { inProgress }, board.InProgressTasks.Tasks.Select(t => t.Title));
             Assert.Equal(new[] { completed }, board.CompletedTasks.Tasks.Select(t => t.Title));
@@ -242,34 +263,34 @@ namespace ScrumBoard.Tests
 
         // Job 7: an in-progress task last changed days ago is stale; one changed now is not.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Log in", "Code form")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout", "Call bank")]
-        public void InProgressTask_ChangedDaysAgo_ReadsStale(string project, string iteration, string title, string taskTitle)
+        [InlineData("Agile", "Code form")]
+        [InlineData("Scrum", "Call bank")]
+        public void InProgressTask_ChangedDaysAgo_ReadsStale(string project, string taskTitle)
         {
-            IProjectCollection pc = Open(project, iteration);
-            Assert.Null(new TaskItem(Task(Item(pc, title), taskTitle)).ShortInfo);
+            IProjectCollection pc = Open(project);
+            Assert.Null(new TaskItem(Task(Item(pc, Story(project)), taskTitle)).ShortInfo);
 
             DateTime changed = DateTime.Today.AddDays(-14);
             WorkItem stored = _items[taskTitle];
             stored.Fields["Changed Date"].Value = changed;
             stored.Save();
-            var task = new TaskItem(Task(Item(pc, title), taskTitle));
+            var task = new TaskItem(Task(Item(pc, Story(project)), taskTitle));
             Assert.True(WeekManager.Instance.GetWorkingDays(changed) > 2);
             Assert.Equal(WeekManager.Instance.GetWorkingDays(changed) + " days stale", task.ShortInfo);
         }
 
         // Jobs 8 and 9: a move each template allows (saved with its state) and one it refuses.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Log in", "Code form", TaskState.Completed, true, "Closed", "Completed")]
-        [InlineData("Agile", "Sprint 1", "Log in", "Code form", TaskState.NotStarted, false, "Active", "New")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout", "Add button", TaskState.InProgress, true, "In Progress", "Work started")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout", "Add button", TaskState.Completed, false, "To Do", "New task")]
-        public void MovingATask_FollowsTheTemplatesRules(string project, string iteration, string title, string taskTitle,
+        [InlineData("Agile", "Code form", TaskState.Completed, true, "Closed", "Completed")]
+        [InlineData("Agile", "Code form", TaskState.NotStarted, false, "Active", "New")]
+        [InlineData("Scrum", "Add button", TaskState.InProgress, true, "In Progress", "Work started")]
+        [InlineData("Scrum", "Add button", TaskState.Completed, false, "To Do", "New task")]
+        public void MovingATask_FollowsTheTemplatesRules(string project, string taskTitle,
             TaskState target, bool allowed, string state, string reason)
         {
-            IProjectCollection pc = Open(project, iteration);
+            IProjectCollection pc = Open(project);
             List<TaskItem> tasks;
-            TaskContainer board = Board(pc, Item(pc, title), out tasks);
+            TaskContainer board = Board(pc, Item(pc, Story(project)), out tasks);
             TaskItem task = tasks.Single(t => t.Title == taskTitle);
             TaskGroupItem column = new[] { board.NotStartedTasks, board.InProgressTasks, board.CompletedTasks }.Single(c => c.State == target);
             Assert.Equal(allowed, column.CanAcceptTask(task));
@@ -280,7 +301,7 @@ namespace ScrumBoard.Tests
                 Assert.True(task.Descriptor.Save());
             }
 
-            IWorkItemDescriptor saved = Task(Item(pc, title), taskTitle);
+            IWorkItemDescriptor saved = Task(Item(pc, Story(project)), taskTitle);
             Assert.Equal(new[] { state, reason }, new[] { saved.State, saved.Reason });
             Assert.Equal(allowed ? target : task.State, saved.TaskState);
             if (target == TaskState.Completed && allowed)
@@ -291,12 +312,12 @@ namespace ScrumBoard.Tests
 
         // Job 9: progress of an in-progress task saved and read back; a refused value is dropped.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Log in", "Code form")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout", "Call bank")]
-        public void Progress_IsSavedAndReadBack(string project, string iteration, string title, string taskTitle)
+        [InlineData("Agile", "Code form")]
+        [InlineData("Scrum", "Call bank")]
+        public void Progress_IsSavedAndReadBack(string project, string taskTitle)
         {
-            IProjectCollection pc = Open(project, iteration);
-            IWorkItemDescriptor task = Task(Item(pc, title), taskTitle);
+            IProjectCollection pc = Open(project);
+            IWorkItemDescriptor task = Task(Item(pc, Story(project)), taskTitle);
             task.RemainingWork = 1.5f;
             task.AssignedTo = "Bob Jones";
             task.Activity = "Testing";
@@ -310,7 +331,7 @@ namespace ScrumBoard.Tests
             }
             Assert.True(task.Save());
 
-            var saved = new TaskItem(Task(Item(pc, title), taskTitle));
+            var saved = new TaskItem(Task(Item(pc, Story(project)), taskTitle));
             Assert.Equal(new object[] { 1.5f, "Bob Jones", "Testing", TaskState.InProgress },
                 new object[] { saved.RemainingWork, saved.AssignedTo, saved.Activity, saved.State });
             Assert.Equal(task.HasCompletedHours ? 6f : 0f, saved.CompletedWork);
@@ -326,12 +347,12 @@ namespace ScrumBoard.Tests
 
         // Job 10: a new task saved and linked as the item's child; an empty title is refused.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Log in")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout")]
-        public void NewTask_IsSavedAndLinked_UnlessItsTitleIsEmpty(string project, string iteration, string title)
+        [InlineData("Agile")]
+        [InlineData("Scrum")]
+        public void NewTask_IsSavedAndLinked_UnlessItsTitleIsEmpty(string project)
         {
-            IProjectCollection pc = Open(project, iteration);
-            var board = new TaskContainer(Item(pc, title), new IterationNodeItem(pc.ActiveIteration, null, null));
+            IProjectCollection pc = Open(project);
+            var board = new TaskContainer(Item(pc, Story(project)), new IterationNodeItem(pc.ActiveIteration, null, null));
             IWorkItemDescriptor untitled = board.NotStartedTasks.CreateNewTask().Descriptor;
             untitled.Title = "";
             Assert.False(untitled.Save());
@@ -344,28 +365,29 @@ namespace ScrumBoard.Tests
             Assert.NotEqual(0, task.Descriptor.Id);
 
             // As TaskContainer does once the new task is saved.
-            IWorkItemDescriptor item = Item(pc, title);
+            IWorkItemDescriptor item = Item(pc, Story(project));
             item.AddChild(task.Descriptor);
             Assert.True(item.Save());
-            IWorkItemDescriptor saved = Task(Item(pc, title), "Write docs");
-            Assert.Equal(new object[] { task.Descriptor.Id, pc.ActiveIteration.Path, TaskState.NotStarted },
-                new object[] { saved.Id, saved.Iteration.Path, saved.TaskState });
+            IWorkItemDescriptor saved = Task(Item(pc, Story(project)), "Write docs");
+            Assert.Equal(task.Descriptor.Id, saved.Id);
+            Assert.Equal(TaskState.NotStarted, saved.TaskState);
+            Assert.Contains("Write docs", TasksIn(pc, pc.ActiveIteration.Path));
         }
 
         // Job 11: removing a task in each template.
         [Theory]
-        [InlineData("Agile", "Sprint 1", "Log in", "Design form", "Closed", "Cut")]
-        [InlineData("Scrum", @"Release 1\Sprint 1", "Checkout", "Add button", "Removed", "Removed from the backlog")]
-        public void RemovedTask_IsSavedAsRemoved_AndHidden(string project, string iteration, string title, string taskTitle, string state, string reason)
+        [InlineData("Agile", "Design form", "Closed", "Cut")]
+        [InlineData("Scrum", "Add button", "Removed", "Removed from the backlog")]
+        public void RemovedTask_IsSavedAsRemoved_AndHidden(string project, string taskTitle, string state, string reason)
         {
-            IProjectCollection pc = Open(project, iteration);
-            IWorkItemDescriptor task = Task(Item(pc, title), taskTitle);
+            IProjectCollection pc = Open(project);
+            IWorkItemDescriptor task = Task(Item(pc, Story(project)), taskTitle);
             Assert.True(task.CanRemoveTask);
             task.RemoveTask();
             Assert.True(task.Save());
 
             List<TaskItem> tasks;
-            TaskContainer board = Board(pc, Item(pc, title), out tasks);
+            TaskContainer board = Board(pc, Item(pc, Story(project)), out tasks);
             TaskItem removed = tasks.Single(t => t.Title == taskTitle);
             Assert.Equal(new object[] { state, reason, 0f, true }, new object[] { removed.Descriptor.State, removed.Descriptor.Reason, removed.RemainingWork, removed.IsRemoved });
             Assert.Equal(TaskState.Completed, removed.State);
@@ -378,7 +400,7 @@ namespace ScrumBoard.Tests
         [InlineData(false, "Code form,Design form,Review form")]
         public void MovedItem_TakesActiveOrAllTasksAlong(bool active, string moved)
         {
-            IProjectCollection pc = Open("Agile", "Sprint 1");
+            IProjectCollection pc = Open("Agile");
             IWorkItemDescriptor item = Item(pc, "Log in");
             IIterationDescriptor target = pc.FindIteration(@"Agile\Sprint 2");
 
@@ -389,8 +411,7 @@ namespace ScrumBoard.Tests
 
             pc.ActiveIteration = target;
             Assert.Equal("Log in,Profile", Titles(pc.GetIterationBacklog()));
-            IEnumerable<IWorkItemDescriptor> tasks = Item(pc, "Log in").GetLinkedTasks();
-            Assert.Equal(moved, string.Join(",", tasks.Where(t => t.Iteration == target).Select(t => t.Title).OrderBy(t => t)));
+            Assert.Equal(moved, TasksIn(pc, target.Path));
         }
 
         // Job 13: the burndown of an iteration from revisions saved over several days.
@@ -404,7 +425,7 @@ namespace ScrumBoard.Tests
             Revise(_items["Plan"], start.AddDays(1), 6.0, start.AddDays(3), 2.0, start.AddDays(6), 0.0);
             Revise(_items["Test"], start.AddDays(2), 0.0);
 
-            IProjectCollection pc = Open("Agile", "Sprint 2");
+            IProjectCollection pc = Open("Agile", @"Agile\Sprint 2");
             var node = new IterationNodeItem(pc.ActiveIteration, null, null);
             node.End = start.AddDays(4);
             node.Start = start;
