@@ -135,8 +135,8 @@ namespace Microsoft.TeamFoundation.Framework.Common
 {
     public static class CatalogResourceTypes
     {
-        public static readonly Guid ProjectCollection = new Guid("26338d9e-d437-44aa-91f2-55880a328b54");
-        public static readonly Guid TeamProject = new Guid("48577a4a-801e-412c-b8ae-cf7ef3529616");
+        public static readonly Guid ProjectCollection = new Guid("8d03ec02-803e-452b-a1c1-a93de94ca0bb");
+        public static readonly Guid TeamProject = new Guid("c2dff978-1bc7-4f2c-b0c1-186f4fb7d567");
     }
 
     public enum CatalogQueryOptions
@@ -220,7 +220,6 @@ namespace Microsoft.TeamFoundation.Server
     public enum QueryMembership
     {
         None,
-        Direct,
         Expanded
     }
 }

@@ -142,7 +142,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             if (!IsValid())
             {
-                throw new InvalidOperationException("This work item has unsupported fields, or user does not have permissions.");
+                throw new InvalidOperationException("The work item is not valid and cannot be saved.");
             }
             CollectionSetup collection = Project.Collection;
             lock (collection)

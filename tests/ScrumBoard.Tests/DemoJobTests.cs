@@ -68,19 +68,6 @@ namespace ScrumBoard.Tests
             return pc.GetIterationBacklog().Single(s => s.Id == id);
         }
 
-        /// <summary>
-        /// The task board of a story, filled the way TaskContainer fills it once its tasks load.
-        /// </summary>
-        private static TaskContainer Board(Demo.ProjectCollection pc, IWorkItemDescriptor story, out List<TaskItem> tasks)
-        {
-            var board = new TaskContainer(story, new IterationNodeItem(pc.ActiveIteration, null, null));
-            tasks = story.GetLinkedTasks().Select(t => new TaskItem(t)).ToList();
-            board.NotStartedTasks.SetTasks(tasks);
-            board.InProgressTasks.SetTasks(tasks);
-            board.CompletedTasks.SetTasks(tasks);
-            return board;
-        }
-
         private static int[] Ids(TaskGroupItem column)
         {
             return column.Tasks.Select(t => t.Id).ToArray();
@@ -218,7 +205,7 @@ namespace ScrumBoard.Tests
         {
             Demo.ProjectCollection pc = Open(Agile, 0);
             List<TaskItem> tasks;
-            TaskContainer board = Board(pc, Story(pc, 1), out tasks);
+            TaskContainer board = TestSetup.Board(pc, Story(pc, 1), out tasks);
             Assert.Equal(new[] { 2, 3 }, Ids(board.NotStartedTasks));
             Assert.Equal("Remaining Work: 10", board.NotStartedTasks.ShortInfo);
             Assert.Equal(new[] { 4 }, Ids(board.InProgressTasks));
@@ -262,7 +249,7 @@ namespace ScrumBoard.Tests
             // Agile: closing zeroes the remaining work; a closed task cannot go back to Not Started.
             Demo.ProjectCollection agile = Open(Agile, 0);
             List<TaskItem> tasks;
-            TaskContainer board = Board(agile, Story(agile, 1), out tasks);
+            TaskContainer board = TestSetup.Board(agile, Story(agile, 1), out tasks);
             TaskItem open = tasks.Single(t => t.Id == 2);
             Assert.True(board.CompletedTasks.CanAcceptTask(open));
             Assert.True(open.IsAboutToClose);
@@ -282,7 +269,7 @@ namespace ScrumBoard.Tests
 
             // Scrum: To Do goes to In Progress, not straight to Done; a removed task stays.
             Demo.ProjectCollection scrum = Open(Scrum, 0);
-            board = Board(scrum, Story(scrum, 18), out tasks);
+            board = TestSetup.Board(scrum, Story(scrum, 18), out tasks);
             TaskItem toDo = tasks.Single(t => t.Id == 19);
             Assert.False(board.CompletedTasks.CanAcceptTask(toDo));
             Assert.True(board.InProgressTasks.CanAcceptTask(toDo));

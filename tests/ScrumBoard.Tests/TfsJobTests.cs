@@ -134,17 +134,6 @@ namespace ScrumBoard.Tests
             return item.GetLinkedTasks().Single(t => t.Title == title);
         }
 
-        // The task board of an item, filled the way TaskContainer fills it once its tasks load.
-        private static TaskContainer Board(IProjectCollection pc, IWorkItemDescriptor item, out List<TaskItem> tasks)
-        {
-            var board = new TaskContainer(item, new IterationNodeItem(pc.ActiveIteration, null, null));
-            tasks = item.GetLinkedTasks().Select(t => new TaskItem(t)).ToList();
-            board.NotStartedTasks.SetTasks(tasks);
-            board.InProgressTasks.SetTasks(tasks);
-            board.CompletedTasks.SetTasks(tasks);
-            return board;
-        }
-
         // The titles of the tasks in an iteration, read from the store (task descriptors have no
         // iteration).
         private static string TasksIn(IProjectCollection pc, string path)
@@ -252,7 +241,7 @@ namespace ScrumBoard.Tests
         {
             IProjectCollection pc = Open(project);
             List<TaskItem> tasks;
-            TaskContainer board = Board(pc, Item(pc, Story(project)), out tasks);
+            TaskContainer board = TestSetup.Board(pc, Item(pc, Story(project)), out tasks);
             Assert.Equal(new[] { notStarted }, board.NotStartedTasks.Tasks.Select(t => t.Title));
             Assert.Equal(new[] { inProgress }, board.InProgressTasks.Tasks.Select(t => t.Title));
             Assert.Equal(new[] { completed }, board.CompletedTasks.Tasks.Select(t => t.Title));
@@ -290,7 +279,7 @@ namespace ScrumBoard.Tests
         {
             IProjectCollection pc = Open(project);
             List<TaskItem> tasks;
-            TaskContainer board = Board(pc, Item(pc, Story(project)), out tasks);
+            TaskContainer board = TestSetup.Board(pc, Item(pc, Story(project)), out tasks);
             TaskItem task = tasks.Single(t => t.Title == taskTitle);
             TaskGroupItem column = new[] { board.NotStartedTasks, board.InProgressTasks, board.CompletedTasks }.Single(c => c.State == target);
             Assert.Equal(allowed, column.CanAcceptTask(task));
@@ -387,7 +376,7 @@ namespace ScrumBoard.Tests
             Assert.True(task.Save());
 
             List<TaskItem> tasks;
-            TaskContainer board = Board(pc, Item(pc, Story(project)), out tasks);
+            TaskContainer board = TestSetup.Board(pc, Item(pc, Story(project)), out tasks);
             TaskItem removed = tasks.Single(t => t.Title == taskTitle);
             Assert.Equal(new object[] { state, reason, 0f, true }, new object[] { removed.Descriptor.State, removed.Descriptor.Reason, removed.RemainingWork, removed.IsRemoved });
             Assert.Equal(TaskState.Completed, removed.State);
