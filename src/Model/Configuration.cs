@@ -43,6 +43,13 @@ namespace ScrumBoard.Model
 			set { _config.Settings["FunnyAppearance"] = value.ToString(); }
 		}
 
+		//address of the version file that the update check downloads
+		public string VersionUri
+		{
+			get { return _config.Settings["VersionUri"]; }
+			set { _config.Settings["VersionUri"] = value; }
+		}
+
 		public Dictionary<string, double> WindowState
 		{
 			get { return _config.WindowState; }

@@ -31,6 +31,7 @@ namespace ScrumBoard.Model {
       Settings["TaskZoomLevel"] = "5";
       Settings["ShowRemovedTasks"] = false.ToString();
       Settings["FunnyAppearance"] = false.ToString();
+      Settings["VersionUri"] = UpdateChecker.DefaultVersionUri;
       WindowState = new Dictionary<string, double>();
       WindowState["State"] = 0;
       WindowState["Width"] = 800;

@@ -7,7 +7,7 @@ namespace ScrumBoard.Model
 {
 	class UpdateChecker
 	{
-		private const string _versionUri = "http://www.updates.example/version.xml";
+		internal const string DefaultVersionUri = "http://www.updates.example/version.xml";
 
 		public static string CurrentVersion
 		{
@@ -28,7 +28,7 @@ namespace ScrumBoard.Model
 			string version;
 			try
 			{
-				version = webclient.DownloadString(new Uri(_versionUri));
+				version = webclient.DownloadString(new Uri(Configuration.Instance.VersionUri));
 			}
 			catch
 			{

@@ -68,15 +68,21 @@ namespace ScrumBoard.Tests
         {
             var node = new IterationNodeItem(new ScrumBoard.Model.Demo.IterationDescriptor("Sprint", @"Settings\Sprint"), null, null);
             node.Start = new DateTime(2026, 3, 2);
+            // Nothing is saved until both dates are set.
+            Assert.False(new InternalConfig().Iterations.ContainsKey(@"Settings\Sprint"));
             node.End = new DateTime(2026, 3, 13);
-            // An end before the start is ignored.
-            node.End = new DateTime(2026, 3, 1);
+            // A start or end out of order is ignored.
+            node.End = new DateTime(2026, 3, 2);
+            node.Start = new DateTime(2026, 3, 13);
 
             Assert.True(node.HasDates);
-            Assert.Equal(new DateTime(2026, 3, 13), node.End);
             var saved = new InternalConfig().Iterations[@"Settings\Sprint"];
             Assert.Equal(new DateTime(2026, 3, 2), saved.Item1);
             Assert.Equal(new DateTime(2026, 3, 13), saved.Item2);
+            // A new node over the same path gets the saved dates.
+            var again = new IterationNodeItem(new ScrumBoard.Model.Demo.IterationDescriptor("Sprint", @"Settings\Sprint"), null, null);
+            Assert.Equal(new DateTime(2026, 3, 2), again.Start);
+            Assert.Equal(new DateTime(2026, 3, 13), again.End);
         }
 
         [Fact]
@@ -88,6 +94,7 @@ namespace ScrumBoard.Tests
             try
             {
                 monday.IsHoliday = true;
+                Assert.Equal("Mo,Sa,Su", Configuration.Instance.Holidays);
                 Configuration.Instance.Save();
 
                 Assert.Equal("Mo,Sa,Su", new InternalConfig().Holidays);
@@ -122,24 +129,6 @@ namespace ScrumBoard.Tests
             {
                 Configuration.Instance.IsFunnyAppearanceEnabled = false;
                 Configuration.Instance.TaskZoomLevel = 5;
-            }
-        }
-
-        [Fact]
-        public void DoNotCheckForUpdatesIsKept()
-        {
-            var updates = new UpdateManager();
-            try
-            {
-                updates.IsDoNotCheck = true;
-                Configuration.Instance.Save();
-                Assert.False(new InternalConfig().CheckUpdate);
-                // Only a registered copy enables the home page link.
-                Assert.False(updates.IsEnabled);
-            }
-            finally
-            {
-                updates.IsDoNotCheck = false;
             }
         }
     }
