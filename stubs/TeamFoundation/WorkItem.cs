@@ -20,9 +20,18 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         /// <summary>
         /// A new, unsaved item in the root iteration and area of the type's project.
         /// </summary>
-        public WorkItem(WorkItemType type)
+        public WorkItem(WorkItemType type) : this(type, null)
+        {
+        }
+
+        internal WorkItem(StoredItem stored) : this(stored.Type, stored)
+        {
+        }
+
+        private WorkItem(WorkItemType type, StoredItem stored)
         {
             Type = type;
+            _stored = stored;
             _draft = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
             {
                 { "Work Item Type", type.Name }, { "Team Project", type.Project.Name },
@@ -31,12 +40,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             };
             Fields = new FieldCollection(type, _values, _changed);
             WorkItemLinks = new Collection<WorkItemLink>();
-            Reset();
-        }
-
-        internal WorkItem(StoredItem stored) : this(stored.Type)
-        {
-            _stored = stored;
             Reset();
         }
 
