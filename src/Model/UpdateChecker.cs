@@ -7,7 +7,7 @@ namespace ScrumBoard.Model
 {
 	class UpdateChecker
 	{
-		internal const string DefaultVersionUri = "http://www.updates.example/version.xml";
+		internal const string DefaultVersionUri = "https://www.updates.example/version.xml";
 
 		public static string CurrentVersion
 		{
@@ -24,7 +24,7 @@ namespace ScrumBoard.Model
 		/// </summary>
 		public static string[] CheckForUpdate()
 		{
-			var webclient = new WebClient();
+			using var webclient = new WebClient();
 			string version;
 			try
 			{

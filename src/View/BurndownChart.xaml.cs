@@ -69,6 +69,18 @@ namespace ScrumBoard.View
         }
 
         /// <summary>
+        /// The iteration outlives the window, so a closed window no longer starts a wait or
+        /// redraws. OperationStopped stays attached: a load still running at close must end the
+        /// wait here, not in the main window's global handler, which has no wait window open.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            _iteration.OperationStarted -= OnLongOperationStarted;
+            _iteration.BurndownChanged -= RefreshChart;
+            base.OnClosed(e);
+        }
+
+        /// <summary>
         /// Keys are swallowed while loading, because IsHitTestVisible blocks only mouse input.
         /// </summary>
         protected override void OnPreviewKeyDown(KeyEventArgs e)

@@ -30,6 +30,10 @@ namespace ScrumBoard.View {
             {
                 control.comboBox.BorderThickness = new Thickness(0);
             }
+            else
+            {
+                control.comboBox.ClearValue(Control.BorderThicknessProperty);
+            }
         }
 
         /// <summary>

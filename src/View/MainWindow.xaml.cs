@@ -255,7 +255,8 @@ namespace ScrumBoard.View {
             System.Windows.FrameworkElement element = sender as System.Windows.FrameworkElement;
             if ((element != null)) {
                 ScrumBoard.ViewModel.TaskGroupItem taskGroup = element.DataContext as ScrumBoard.ViewModel.TaskGroupItem;
-                ScrumBoard.ViewModel.TaskItem task = (e.Data.GetData(this._draggingType) as ScrumBoard.ViewModel.TaskItem);
+                // A drag from outside the program before any own drag has no type to ask for.
+                ScrumBoard.ViewModel.TaskItem task = ((this._draggingType != null) ? (e.Data.GetData(this._draggingType) as ScrumBoard.ViewModel.TaskItem) : null);
                 if (((task != null) 
                             && (taskGroup != null))) {
                     e.GetPosition(this.taskBoardCanvas);
@@ -392,7 +393,8 @@ namespace ScrumBoard.View {
         private void WindowClosed(object sender, System.EventArgs e)
         {
             ScrumBoard.ViewModel.MainWindow mainWindow = ((ScrumBoard.ViewModel.MainWindow)(this.Resources["MainWindow"]));
-            mainWindow.WindowState["State"] = ((double)(((int)(this.WindowState))));
+            // A minimized window is kept as a normal one, so the next start shows it.
+            mainWindow.WindowState["State"] = ((double)(((int)((this.WindowState == System.Windows.WindowState.Minimized) ? System.Windows.WindowState.Normal : this.WindowState))));
             mainWindow.WindowState["Width"] = this.Width;
             mainWindow.WindowState["Height"] = this.Height;
             mainWindow.SaveConfig();
@@ -423,7 +425,7 @@ namespace ScrumBoard.View {
             e.Handled = true;
             System.Windows.Controls.ListBox list = sender as System.Windows.Controls.ListBox;
             if ((list != null)) {
-                ScrumBoard.ViewModel.TaskContainer task = (e.Data.GetData(this._draggingType) as ScrumBoard.ViewModel.TaskContainer);
+                ScrumBoard.ViewModel.TaskContainer task = ((this._draggingType != null) ? (e.Data.GetData(this._draggingType) as ScrumBoard.ViewModel.TaskContainer) : null);
                 if ((task != null)) {
                     e.GetPosition(this.mainCanvas);
                     this._dragAdorner.UpdatePosition(e.GetPosition(this.mainCanvas));

@@ -39,6 +39,7 @@ namespace ScrumBoard.View
                     webBrowser.IsEnabled = false;
                     return;
                 }
+                webBrowser.IsEnabled = true;
                 webBrowser.NavigateToString(e.NewValue as string);
             }
         }

@@ -152,9 +152,9 @@ namespace ScrumBoard.ViewModel
             TaskScheduler sched = TaskScheduler.FromCurrentSynchronizationContext();
             {
                 Task task = Task.Factory.StartNew(worker);
-                // Runs however the worker ended. uiWorker is then queued through the dispatcher
-                // rather than run directly.
-                task.ContinueWith(t => ExecuteUi(uiWorker), sched);
+                // Runs however the worker ended and queues OperationStopped through the
+                // dispatcher; uiWorker runs there only when the worker did not throw.
+                task.ContinueWith(t => ExecuteUi(t.Exception == null ? uiWorker : delegate { }), sched);
             }
         }
 
@@ -167,9 +167,9 @@ namespace ScrumBoard.ViewModel
             TaskScheduler sched = TaskScheduler.FromCurrentSynchronizationContext();
             {
                 Task<T> task = Task<T>.Factory.StartNew(worker);
-                // If the worker threw, reading t.Result throws an AggregateException here, so
-                // neither uiWorker nor OperationStopped runs.
-                task.ContinueWith(t => ExecuteUi(uiWorker, t.Result), sched);
+                // If the worker threw, uiWorker gets the default value (null, false) instead of
+                // the result, so OperationStopped and uiWorker still run.
+                task.ContinueWith(t => ExecuteUi(uiWorker, t.Exception == null ? t.Result : default(T)), sched);
             }
         }
 
@@ -183,7 +183,8 @@ namespace ScrumBoard.ViewModel
             {
                 // arg is passed to the worker as the task state. The backlogs pass a boxed bool.
                 Task<T> task = Task<T>.Factory.StartNew(worker, arg);
-                task.ContinueWith(t => ExecuteUi(uiWorker, t.Result), sched);
+                // As above, a worker that threw hands uiWorker the default value.
+                task.ContinueWith(t => ExecuteUi(uiWorker, t.Exception == null ? t.Result : default(T)), sched);
             }
         }
         #endregion

@@ -237,6 +237,9 @@ namespace ScrumBoard.ViewModel
             // set for the next load.
             if (null != backlog)
             {
+                // An earlier load that completed after the list was cleared may have filled it;
+                // only this load's containers stay.
+                Items.Clear();
                 // update observable collection permanent
                 foreach (var item in backlog)
                 {

@@ -69,8 +69,8 @@ namespace ScrumBoard.ViewModel
 			set
 			{
 				// Start must stay strictly before End. Any other value is ignored and nothing is
-				// saved.
-				if (End != null && value.Value >= End.Value)
+				// saved. A null value clears the date.
+				if (End != null && value >= End)
 					return;
 				
 				_desc.StartDate = value;
@@ -86,7 +86,7 @@ namespace ScrumBoard.ViewModel
 			get { return _desc.EndDate; }
 			set
 			{
-				if (Start != null && value.Value <= Start.Value)
+				if (Start != null && value <= Start)
 					return;
 
 				_desc.EndDate = value;
@@ -131,8 +131,8 @@ namespace ScrumBoard.ViewModel
 
 				date += new TimeSpan(1, 0, 0, 0);
 			}
-			//Add in an invisible bunch of filler to reach the intended end time
-			while (date.Date <= End.Value.Date)
+			//Add in an invisible bunch of filler to reach the intended end time, if there is one
+			while (End.HasValue && date.Date <= End.Value.Date)
 			{
 				if (!WeekManager.Instance.Days.Single(day => (day.Day == date.DayOfWeek)).IsHoliday)
 					data.Add(new Tuple<DateTime, float>(date, 0.0f));

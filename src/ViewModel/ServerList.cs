@@ -21,9 +21,10 @@ namespace ScrumBoard.ViewModel
 
         public  void AddServer(string url)
         {
-            Servers.Add(url);
-            // url must parse as an absolute URI, otherwise new Uri throws.
-            Configuration.Instance.Servers.Add(new Uri(url));
+            // url must parse as an absolute URI, otherwise new Uri throws before anything is added.
+            Uri uri = new Uri(url);
+            Servers.Add(uri.AbsoluteUri);
+            Configuration.Instance.Servers.Add(uri);
             Configuration.Instance.Save();
         }
 

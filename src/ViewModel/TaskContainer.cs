@@ -295,12 +295,15 @@ namespace ScrumBoard.ViewModel
 
         /// <summary>
         /// Runs once the new task has been saved, so the parent links to a stored item and then
-        /// saves itself.
+        /// saves itself. A failed save is reported like any other.
         /// </summary>
         private void OnTaskCreatedSaved(TaskItem task)
         {
             this._desc.AddChild(task.Descriptor);
-            this._desc.Save();
+            if (!this._desc.Save())
+            {
+                EventLogManager.Instance.NotifyWorkItemSaveError();
+            }
         }
     }
 }

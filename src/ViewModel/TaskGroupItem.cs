@@ -42,6 +42,8 @@ namespace ScrumBoard.ViewModel
 
         public void SetTasks(IEnumerable<TaskItem> items)
         {
+            // The tasks of the previous load no longer report to this column.
+            foreach (TaskItem task in _tasks) task.StateChanged -= OnTaskStateChanged;
             _tasks.Clear();
             Tasks.Clear();
             foreach (TaskItem task in items)
@@ -119,7 +121,8 @@ namespace ScrumBoard.ViewModel
 
         private void OnAppearanceChanged(bool funnyStyle)
         {
-            foreach (TaskItem task in Tasks)
+            // Hidden tasks too, so they match once a filter shows them again.
+            foreach (TaskItem task in _tasks)
                 task.SetFunnyAppearance(funnyStyle);
         }
 

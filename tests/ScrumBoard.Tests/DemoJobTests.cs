@@ -44,6 +44,15 @@ namespace ScrumBoard.Tests
                 base.RequestItems(iteration);
                 OnGetBacklogItems(DoGetBacklogItems(_product));
             }
+
+            /// <summary>
+            /// A second load completing after the last one, as when Refresh is pressed again
+            /// before the first load ends.
+            /// </summary>
+            public void CompleteAnotherLoad()
+            {
+                OnGetBacklogItems(DoGetBacklogItems(_product));
+            }
         }
 
         /// <summary>
@@ -176,6 +185,9 @@ namespace ScrumBoard.Tests
             backlog.SelectedItem = backlog.Items[1];
             backlog.Refresh();
             Assert.Equal(1, backlog.SelectedItem.Id);
+            // Two loads completing after one another list each item once.
+            backlog.CompleteAnotherLoad();
+            Assert.Equal(new[] { 7, 1, 10 }, backlog.Items.Select(i => i.Id));
 
             // The product backlog holds the project's other stories: Iteration 2 and the root.
             var product = new SyncBacklog(true);

@@ -83,6 +83,13 @@ namespace ScrumBoard.Tests
             var again = new IterationNodeItem(new ScrumBoard.Model.Demo.IterationDescriptor("Sprint", @"Settings\Sprint"), null, null);
             Assert.Equal(new DateTime(2026, 3, 2), again.Start);
             Assert.Equal(new DateTime(2026, 3, 13), again.End);
+
+            // Either date can be cleared.
+            again.Start = null;
+            Assert.Null(again.Start);
+            again.Start = new DateTime(2026, 3, 2);
+            again.End = null;
+            Assert.False(again.HasDates);
         }
 
         [Fact]

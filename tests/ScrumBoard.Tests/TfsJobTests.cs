@@ -39,7 +39,7 @@ namespace ScrumBoard.Tests
             agile.AddType("Bug").Field("State", "Active", "Resolved", "Closed").Field("Stack Rank").Field("Repro Steps").Field("Assigned To", Users);
             agile.AddType("Task").Field("State", "Active", "Closed").Field("Reason", "New", "Completed", "Cut", "Reactivated")
                 .Field("Original Estimate").Field("Completed Work").Field("Remaining Work").Field("Activity", Activities).Field("Assigned To", Users);
-            Add(agile, "User Story", "Log in", "Sprint 1", "State", "Active", "Stack Rank", 2.0, "Description", "Users sign in.");
+            Add(agile, "User Story", "Log in", "Sprint 1", "State", "Active", "Stack Rank", 2.0, "Description", "Users sign in & out.");
             Add(agile, "User Story", "Sign out", "Sprint 1", "State", "Active", "Stack Rank", 1.0);
             Add(agile, "User Story", "Old login", "Sprint 1", "State", "Closed", "Stack Rank", 0.0);
             Add(agile, "User Story", "Profile", "Sprint 2", "State", "Active", "Stack Rank", 3.0);
@@ -134,8 +134,7 @@ namespace ScrumBoard.Tests
             return item.GetLinkedTasks().Single(t => t.Title == title);
         }
 
-        // The titles of the tasks in an iteration, read from the store (task descriptors have no
-        // iteration).
+        // The titles of the tasks in an iteration, read from the store.
         private static string TasksIn(IProjectCollection pc, string path)
         {
             WorkItemStore store = ((ScrumBoard.Model.TFS.ProjectCollection)pc).Store;
@@ -211,15 +210,18 @@ namespace ScrumBoard.Tests
             }
         }
 
-        // Job 15: the description and acceptance criteria of each template and of a bug.
+        // Job 15: the description and acceptance criteria of each template and of a bug, plain
+        // text encoded, empty fields empty.
         [Theory]
-        [InlineData("Agile", "Log in", "<pre style='word-wrap:break-word;font-family:sans-serif';>Users sign in.</pre>", "")]
+        [InlineData("Agile", "Log in", "<pre style='word-wrap:break-word;font-family:sans-serif';>Users sign in &amp; out.</pre>", "")]
         [InlineData("Scrum", "Checkout", "<p>Pay</p>", "<ul><li>Paid</li></ul>")]
+        [InlineData("Scrum", "Cart", "", "")]
         [InlineData("Scrum", "Wrong total", "<p>Add two</p>", "")]
+        [InlineData("Agile", "Typo", "", "")]
         public void Description_IsHtml_ForEachTemplateAndForBugs(string project, string title, string description, string criteria)
         {
             IProjectCollection pc = Open(project);
-            Configuration.Instance.IsShowBugs = title == "Wrong total";
+            Configuration.Instance.IsShowBugs = title == "Wrong total" || title == "Typo";
             try
             {
                 IWorkItemDescriptor item = Item(pc, title);

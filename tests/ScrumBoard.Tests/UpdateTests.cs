@@ -63,6 +63,8 @@ namespace ScrumBoard.Tests
         {
             string[] update = Check("<VersionInfo Version=\"99.0.1\"><Description>Faster board</Description></VersionInfo>");
             Assert.Equal(new[] { "99.0.1", "Faster board" }, update);
+            // The built-in address is fetched over HTTPS.
+            Assert.Equal(Uri.UriSchemeHttps, new Uri(UpdateChecker.DefaultVersionUri).Scheme);
         }
 
         public static TheoryData<string> NoUpdateReplies

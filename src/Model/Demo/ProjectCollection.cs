@@ -19,7 +19,7 @@ namespace ScrumBoard.Model.Demo
             Assembly assembly = Assembly.GetExecutingAssembly();
             // The name is the default namespace plus the folder and file name. If the file moves
             // or is renamed, the stream is null.
-            Stream s = assembly.GetManifestResourceStream("ScrumBoard.Model.Demo.DemoWorkItems.xml");
+            using Stream s = assembly.GetManifestResourceStream("ScrumBoard.Model.Demo.DemoWorkItems.xml");
             DataContractSerializer serializer = new DataContractSerializer(typeof(List<WorkItemDescriptor>));
             _workItems = (List<WorkItemDescriptor>)serializer.ReadObject(s);
             // Gives each item a reference back to this collection.

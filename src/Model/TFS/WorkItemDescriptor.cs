@@ -52,6 +52,7 @@ namespace ScrumBoard.Model.TFS
         {
             _workItem = workItem;
             _collection = collection;
+            _iteration = collection.FindIteration(workItem.IterationPath);
             _projectTemplate = projectTemplate;
         }
 
@@ -149,7 +150,7 @@ namespace ScrumBoard.Model.TFS
             {
                 if (_workItem.Type.Name == "Bug")
                 {
-                    return _workItem.Fields["Repro Steps"].Value.ToString();
+                    return System.Convert.ToString(_workItem.Fields["Repro Steps"].Value);
                 }
                 else
                 {
@@ -170,7 +171,7 @@ namespace ScrumBoard.Model.TFS
                 {
                     return "";
                 }
-                return _workItem.Fields["Acceptance Criteria"].Value.ToString();
+                return System.Convert.ToString(_workItem.Fields["Acceptance Criteria"].Value);
             }
         }
 
@@ -266,7 +267,7 @@ namespace ScrumBoard.Model.TFS
         {
             get
             {
-                foreach (var state in _workItem.Fields["Reason"].FieldDefinition.AllowedValues)
+                foreach (var state in _workItem.Fields["Reason"].AllowedValues)
                 {
                     yield return (string)state;
                 }
@@ -396,7 +397,7 @@ namespace ScrumBoard.Model.TFS
             foreach (WorkItem wi in tasks)
             {
                 // Path and ID both have to be changed in case of multiple team project setup
-                if (wi.IterationPath == iteration.Path || wi.IterationId == iteration.Id)
+                if (wi.IterationPath == iteration.Path && wi.IterationId == iteration.Id)
                 {
                     continue;
                 }

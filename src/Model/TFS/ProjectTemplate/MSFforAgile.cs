@@ -173,9 +173,9 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         /// <returns></returns>
         public string GetItemDescriptionHtml(WorkItem wi)
         {
-            // Plain text is wrapped in a pre block so its line breaks are kept, while word-wrap
-            // lets long lines break.
-            return "<pre style='word-wrap:break-word;font-family:sans-serif';>" + wi.Description + "</pre>";
+            // Plain text is HTML-encoded and wrapped in a pre block so its line breaks are kept,
+            // while word-wrap lets long lines break.
+            return "<pre style='word-wrap:break-word;font-family:sans-serif';>" + System.Net.WebUtility.HtmlEncode(wi.Description) + "</pre>";
         }
 
         /// <summary>

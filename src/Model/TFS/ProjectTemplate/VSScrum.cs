@@ -204,8 +204,8 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         /// <returns></returns>
         public string GetItemDescriptionHtml(WorkItem wi)
         {
-            // The field must hold a value; a null Value throws NullReferenceException.
-            return wi.Fields["Description HTML"].Value.ToString();
+            // An empty field gives an empty text.
+            return Convert.ToString(wi.Fields["Description HTML"].Value);
         }
 
         /// <summary>
