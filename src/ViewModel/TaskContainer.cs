@@ -295,15 +295,12 @@ namespace ScrumBoard.ViewModel
 
         /// <summary>
         /// Runs once the new task has been saved, so the parent links to a stored item and then
-        /// saves itself. A failed save is reported like any other.
+        /// saves itself. A failed save is reported through OnSaved, as the item's own saves are.
         /// </summary>
         private void OnTaskCreatedSaved(TaskItem task)
         {
             this._desc.AddChild(task.Descriptor);
-            if (!this._desc.Save())
-            {
-                EventLogManager.Instance.NotifyWorkItemSaveError();
-            }
+            OnSaved(this._desc.Save());
         }
     }
 }
