@@ -117,10 +117,10 @@ namespace ScrumBoard.Model {
         }
         xmlWriter.WriteEndElement();
         xmlWriter.WriteStartElement( "Projects" );
-        foreach( var instance in Projects ) {
+        foreach( var collection in Projects ) {
           xmlWriter.WriteStartElement( "ProjectCollection" );
-          xmlWriter.WriteAttributeString( "Name", instance.Key );
-          foreach( KeyValuePair<string, Tuple<bool, string>> item in instance.Value ) {
+          xmlWriter.WriteAttributeString( "Name", collection.Key );
+          foreach( KeyValuePair<string, Tuple<bool, string>> item in collection.Value ) {
             xmlWriter.WriteStartElement( "Project" );
             xmlWriter.WriteAttributeString( "Name", item.Key );
             xmlWriter.WriteAttributeString( "Selected", item.Value.Item1.ToString() );
@@ -162,9 +162,9 @@ namespace ScrumBoard.Model {
       if( ((XmlElement)settingsNode).HasAttribute( "Version" ) ) {
         Version = settingsNode.Attributes["Version"].Value;
       }
-      var nodeByName = settingsNode.SelectSingleNode( "Settings" );
-      if( nodeByName != null ) {
-        foreach( XmlNode node in nodeByName.ChildNodes )
+      var generalSettingsNode = settingsNode.SelectSingleNode( "Settings" );
+      if( generalSettingsNode != null ) {
+        foreach( XmlNode node in generalSettingsNode.ChildNodes )
           Settings[node.Attributes["Name"].Value] = node.InnerText;
       }
       var windowStateNode = settingsNode.SelectSingleNode( "WindowState" );
@@ -176,10 +176,10 @@ namespace ScrumBoard.Model {
       if( credentialsNode != null ) {
         foreach( XmlNode node in credentialsNode.ChildNodes ) {
           byte[] pass = Convert.FromBase64String( node.Attributes["Password"].Value );
-          string key = Encoding.UTF8.GetString( pass.Select( c => (byte)(c ^ 0xFF) ).ToArray() );
+          string password = Encoding.UTF8.GetString( pass.Select( c => (byte)(c ^ 0xFF) ).ToArray() );
           var credentials = new NetworkCredential(
             node.Attributes["UserName"].Value,
-            key,
+            password,
             node.Attributes["Domain"].Value
           );
           Credentials.Add( credentials );

@@ -43,8 +43,8 @@ namespace ScrumBoard.Model.TFS {
     }
     public IEnumerable<string> Users {
       get {
-        foreach( var activity in _store.FieldDefinitions["Assigned To"].AllowedValues )
-          yield return (string)activity;
+        foreach( var user in _store.FieldDefinitions["Assigned To"].AllowedValues )
+          yield return (string)user;
       }
     }
     public IEnumerable<string> Activities {

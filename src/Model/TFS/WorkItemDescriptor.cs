@@ -267,9 +267,9 @@ namespace ScrumBoard.Model.TFS
         {
             get
             {
-                foreach (var state in _workItem.Fields["Reason"].AllowedValues)
+                foreach (var reason in _workItem.Fields["Reason"].AllowedValues)
                 {
-                    yield return (string)state;
+                    yield return (string)reason;
                 }
             }
         }

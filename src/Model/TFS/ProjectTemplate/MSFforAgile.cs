@@ -186,13 +186,13 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         public int GetItemPriority(WorkItem wi)
         {
             object priority = wi.Fields["Stack Rank"].Value;
-            int    N;
+            int    rank;
 
             // A missing or non-integer Stack Rank becomes int.MaxValue, which sorts last in
             // ascending order.
-            if ((priority != null) && int.TryParse(priority.ToString(), out N))
+            if ((priority != null) && int.TryParse(priority.ToString(), out rank))
             {
-                return N;
+                return rank;
             }
 
             return int.MaxValue;

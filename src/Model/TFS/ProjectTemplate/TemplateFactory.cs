@@ -8,10 +8,10 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
     internal static class TemplateFactory
     {
         /// <summary>
-        /// Recognizes the template by using the provided etech item types.
+        /// Recognizes the template by using the provided work item types.
         /// </summary>
         /// <param name="workItemTypes">The work item types.</param>
-        /// <returns>If recognized, the project template; oresulting null</returns>
+        /// <returns>If recognized, the project template; otherwise null</returns>
         public static IProjectTemplate RecognizeTemplate(WorkItemTypeCollection workItemTypes)
         {
             IProjectTemplate template = null;

@@ -216,13 +216,13 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         public int GetItemPriority(WorkItem wi)
         {
             object priority = wi.Fields["Backlog Priority"].Value;
-            int    N;
+            int    rank;
 
             // A missing or non-integer priority becomes int.MaxValue, so ascending sorts put
             // unranked items last. Example: "12" gives 12, while "1.5" gives 2147483647.
-            if ((priority != null) && int.TryParse(priority.ToString(), out N))
+            if ((priority != null) && int.TryParse(priority.ToString(), out rank))
             {
-                return N;
+                return rank;
             }
 
             return int.MaxValue;
