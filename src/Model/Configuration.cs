@@ -211,8 +211,7 @@ namespace ScrumBoard.Model
 			}
 
 			// The provider fills _collections, and its result text is passed back.
-			var result = _pp.RequestProjects(url, ActiveUser, _collections);
-			return result;
+			return _pp.RequestProjects(url, ActiveUser, _collections);
 		}
 	}
 }

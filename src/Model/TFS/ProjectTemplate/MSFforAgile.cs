@@ -125,23 +125,17 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         /// <returns></returns>
         public float GetTaskRemainingWork(WorkItem wi)
         {
-            float value = 0.0f;
-            
-            {
-                object v = wi.Fields["Remaining Work"].Value;
-                
-                // Falls back to the original estimate while remaining work is unset. Example:
-                // Remaining Work null and Original Estimate 8 give 8f; if both are null the result
-                // is 0.
-                if (v == null)
-                {
-                    v = wi.Fields["Original Estimate"].Value;
-                }
+            object v = wi.Fields["Remaining Work"].Value;
 
-                value = (float)((double)(v == null ? 0.0 : v));
+            // Falls back to the original estimate while remaining work is unset. Example:
+            // Remaining Work null and Original Estimate 8 give 8f; if both are null the result
+            // is 0.
+            if (v == null)
+            {
+                v = wi.Fields["Original Estimate"].Value;
             }
 
-            return value;
+            return (float)((double)(v == null ? 0.0 : v));
         }
 
         /// <summary>
@@ -207,7 +201,6 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         /// <returns></returns>
         public WorkItemCollection GetProductBacklog(WorkItemStore store, string projectName, string iterationPath, bool bugs)
         {
-            WorkItemCollection result = null;
             string typePB             = bugs ? "'Bug'" : "'User Story'";
 
             // Product backlog here means every open item outside the given iteration, including
@@ -222,14 +215,12 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
             try
             {
                 // A failed query returns null rather than throwing.
-                result = store.Query(wiqlWIs.ToString(), context);
+                return store.Query(wiqlWIs.ToString(), context);
             }
             catch (Exception)
             {
                 return null;
             }
-
-            return result;
         }
 
         /// <summary>
@@ -241,7 +232,6 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         /// <returns></returns>
         public WorkItemCollection GetIterationBacklog(WorkItemStore store, string projectName, string iterationPath, bool bugs)
         {
-            WorkItemCollection result = null;
             string typePB = bugs ? "'Bug'" : "'User Story'";
 
             // This is an exact path match, so items in child iterations are not included.
@@ -254,14 +244,12 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
 
             try
             {
-                result = store.Query(wiqlWIs.ToString(), context);
+                return store.Query(wiqlWIs.ToString(), context);
             }
             catch (Exception)
             {
                 return null;
             }
-
-            return result;
         }
 
         /// <summary>

@@ -237,7 +237,6 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         /// <returns></returns>
         public WorkItemCollection GetProductBacklog(WorkItemStore store, string projectName, string iterationPath, bool bugs)
         {
-            WorkItemCollection result = null;
             // Only these fixed literals are formatted into the WIQL text. Project and iteration go
             // in as @ parameters through the context.
             string typePB             = bugs ? "'Bug'" : "'Product Backlog Item'";
@@ -253,14 +252,12 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
             try
             {
                 // A failed query returns null rather than throwing, so callers must handle null.
-                result = store.Query(wiqlWIs.ToString(), context);
+                return store.Query(wiqlWIs.ToString(), context);
             }
             catch (Exception)
             {
                 return null;
             }
-
-            return result;
         }
 
         /// <summary>
@@ -272,7 +269,6 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
         /// <returns></returns>
         public WorkItemCollection GetIterationBacklog(WorkItemStore store, string projectName, string iterationPath, bool bugs)
         {
-            WorkItemCollection result = null;
             string typePB = bugs ? "'Bug'" : "'Product Backlog Item'";
 
             // This is an exact path match, so items in child iterations are not included.
@@ -285,14 +281,12 @@ namespace ScrumBoard.Model.TFS.ProjectTemplate
 
             try
             {
-                result = store.Query(wiqlWIs.ToString(), context);
+                return store.Query(wiqlWIs.ToString(), context);
             }
             catch (Exception)
             {
                 return null;
             }
-
-            return result;
         }
 
         /// <summary>
