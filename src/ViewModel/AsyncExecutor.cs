@@ -135,12 +135,10 @@ namespace ScrumBoard.ViewModel
             // starts, and it throws InvalidOperationException when that thread has no
             // synchronization context. Callers must therefore be on the UI thread.
             TaskScheduler sched = TaskScheduler.FromCurrentSynchronizationContext();
-            {
-                Task task = Task.Factory.StartNew(worker);
-                // The continuation runs whether the worker finished normally or faulted, so
-                // Stopped always follows Started here.
-                task.ContinueWith(t => NotifyOperationStopped(), sched);
-            }
+            Task task = Task.Factory.StartNew(worker);
+            // The continuation runs whether the worker finished normally or faulted, so
+            // Stopped always follows Started here.
+            task.ContinueWith(t => NotifyOperationStopped(), sched);
         }
 
         /// <summary>
@@ -150,12 +148,10 @@ namespace ScrumBoard.ViewModel
         {
             NotifyOperationStarted();
             TaskScheduler sched = TaskScheduler.FromCurrentSynchronizationContext();
-            {
-                Task task = Task.Factory.StartNew(worker);
-                // Runs however the worker ended and queues OperationStopped through the
-                // dispatcher; uiWorker runs there only when the worker did not throw.
-                task.ContinueWith(t => ExecuteUi(t.Exception == null ? uiWorker : delegate { }), sched);
-            }
+            Task task = Task.Factory.StartNew(worker);
+            // Runs however the worker ended and queues OperationStopped through the
+            // dispatcher; uiWorker runs there only when the worker did not throw.
+            task.ContinueWith(t => ExecuteUi(t.Exception == null ? uiWorker : delegate { }), sched);
         }
 
         /// <summary>
@@ -165,12 +161,10 @@ namespace ScrumBoard.ViewModel
         {
             NotifyOperationStarted();
             TaskScheduler sched = TaskScheduler.FromCurrentSynchronizationContext();
-            {
-                Task<T> task = Task<T>.Factory.StartNew(worker);
-                // If the worker threw, uiWorker gets the default value (null, false) instead of
-                // the result, so OperationStopped and uiWorker still run.
-                task.ContinueWith(t => ExecuteUi(uiWorker, t.Exception == null ? t.Result : default(T)), sched);
-            }
+            Task<T> task = Task<T>.Factory.StartNew(worker);
+            // If the worker threw, uiWorker gets the default value (null, false) instead of
+            // the result, so OperationStopped and uiWorker still run.
+            task.ContinueWith(t => ExecuteUi(uiWorker, t.Exception == null ? t.Result : default(T)), sched);
         }
 
         /// <summary>
@@ -180,12 +174,10 @@ namespace ScrumBoard.ViewModel
         {
             NotifyOperationStarted();
             TaskScheduler sched = TaskScheduler.FromCurrentSynchronizationContext();
-            {
-                // arg is passed to the worker as the task state. The backlogs pass a boxed bool.
-                Task<T> task = Task<T>.Factory.StartNew(worker, arg);
-                // As above, a worker that threw hands uiWorker the default value.
-                task.ContinueWith(t => ExecuteUi(uiWorker, t.Exception == null ? t.Result : default(T)), sched);
-            }
+            // arg is passed to the worker as the task state. The backlogs pass a boxed bool.
+            Task<T> task = Task<T>.Factory.StartNew(worker, arg);
+            // As above, a worker that threw hands uiWorker the default value.
+            task.ContinueWith(t => ExecuteUi(uiWorker, t.Exception == null ? t.Result : default(T)), sched);
         }
         #endregion
     }

@@ -124,10 +124,8 @@ namespace ScrumBoard.ViewModel
 			//Create the data items specified by the provider
 			foreach (var hours in _burndownData)
 			{
-				var hr = (float)hours;
-
 				if (!WeekManager.Instance.Days.Single(day => (day.Day == date.DayOfWeek)).IsHoliday)
-					data.Add(new Tuple<DateTime, float>(date, hr));
+					data.Add(new Tuple<DateTime, float>(date, hours));
 
 				date += new TimeSpan(1, 0, 0, 0);
 			}

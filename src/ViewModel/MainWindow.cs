@@ -76,8 +76,7 @@ namespace ScrumBoard.ViewModel
 
 				// Filters apply only to the iteration backlog. The product backlog is not filtered
 				// here.
-				var backlog = IterationBacklog as Backlog;
-				backlog.NotifyFilterChanged(this);
+				IterationBacklog.NotifyFilterChanged(this);
 			}
 		}
 
@@ -89,8 +88,7 @@ namespace ScrumBoard.ViewModel
 				_activityFilter = value;
 				NotifyPropertyChanged("ActivityFilter");
 
-				var backlog = IterationBacklog as Backlog;
-				backlog.NotifyFilterChanged(this);
+				IterationBacklog.NotifyFilterChanged(this);
 			}
 		}
 
@@ -131,9 +129,8 @@ namespace ScrumBoard.ViewModel
 				NotifyPropertyChanged("IsShowBugs");
 				// Bugs change which items are loaded, not only which are shown, so the selection
 				// is cleared and the backlog refetched.
-				var backlog = IterationBacklog as Backlog;
-				backlog.SelectedItem = null;
-				backlog.Refresh();
+				IterationBacklog.SelectedItem = null;
+				IterationBacklog.Refresh();
 			}
 		}
 
@@ -144,8 +141,7 @@ namespace ScrumBoard.ViewModel
 			{
 				Configuration.Instance.IsShowRemovedTasks = value;
 				NotifyPropertyChanged("IsShowRemovedTasks");
-				var backlog = IterationBacklog as Backlog;
-				backlog.NotifyFilterChanged(this);
+				IterationBacklog.NotifyFilterChanged(this);
 			}
 		}
 
