@@ -200,9 +200,7 @@ namespace ScrumBoard.View {
             this.CloseTaskPopupMenu(true);
             if (task.IsInProgress) {
                 task.ExpectedAction = ScrumBoard.ViewModel.TaskItem.TaskAction.Progress;
-                bool? result = this.ShowEditor(task);
-                if (((result.GetValueOrDefault() == true) 
-                            && result.HasValue)) {
+                if (this.ShowEditor(task) == true) {
                     task.ApplyChanges();
                 }
             }
@@ -259,7 +257,6 @@ namespace ScrumBoard.View {
                 ScrumBoard.ViewModel.TaskItem task = ((this._draggingType != null) ? (e.Data.GetData(this._draggingType) as ScrumBoard.ViewModel.TaskItem) : null);
                 if (((task != null) 
                             && (taskGroup != null))) {
-                    e.GetPosition(this.taskBoardCanvas);
                     this._dragAdorner.UpdatePosition(e.GetPosition(this.taskBoardCanvas));
                     if (taskGroup.CanAcceptTask(task)) {
                         e.Effects = System.Windows.DragDropEffects.Move;
@@ -277,9 +274,7 @@ namespace ScrumBoard.View {
                 if (((task != null) 
                             && (taskGroup != null))) {
                     e.Handled = true;
-                    bool? result = this.ShowEditor(task);
-                    if (((result.GetValueOrDefault() == true) 
-                                && result.HasValue)) {
+                    if (this.ShowEditor(task) == true) {
                         taskGroup.AcceptTask(task);
                     }
                 }
@@ -301,9 +296,7 @@ namespace ScrumBoard.View {
             ScrumBoard.ViewModel.MainWindow mainWindow = ((ScrumBoard.ViewModel.MainWindow)(this.Resources["MainWindow"]));
             ScrumBoard.ViewModel.TaskGroupItem taskGroup = mainWindow.IterationBacklog.SelectedItem.NotStartedTasks;
             ScrumBoard.ViewModel.TaskItem task = taskGroup.CreateNewTask();
-            bool? result = this.ShowEditor(task);
-            if (((result.GetValueOrDefault() == true) 
-                        && result.HasValue)) {
+            if (this.ShowEditor(task) == true) {
                 taskGroup.AcceptTask(task);
             }
         }
@@ -312,9 +305,7 @@ namespace ScrumBoard.View {
         {
             ScrumBoard.ViewModel.MainWindow mainWindow = ((ScrumBoard.ViewModel.MainWindow)(this.Resources["MainWindow"]));
             ConnectToProject newWindow = new ConnectToProject();
-            bool? result = newWindow.ShowDialog();
-            if (((result.GetValueOrDefault() == true) 
-                        && result.HasValue)) {
+            if (newWindow.ShowDialog() == true) {
                 mainWindow.UpdateProjects();
             }
         }
@@ -394,7 +385,7 @@ namespace ScrumBoard.View {
         {
             ScrumBoard.ViewModel.MainWindow mainWindow = ((ScrumBoard.ViewModel.MainWindow)(this.Resources["MainWindow"]));
             // A minimized window is kept as a normal one, so the next start shows it.
-            mainWindow.WindowState["State"] = ((double)(((int)((this.WindowState == System.Windows.WindowState.Minimized) ? System.Windows.WindowState.Normal : this.WindowState))));
+            mainWindow.WindowState["State"] = (int)((this.WindowState == System.Windows.WindowState.Minimized) ? System.Windows.WindowState.Normal : this.WindowState);
             mainWindow.WindowState["Width"] = this.Width;
             mainWindow.WindowState["Height"] = this.Height;
             mainWindow.SaveConfig();
@@ -427,7 +418,6 @@ namespace ScrumBoard.View {
             if ((list != null)) {
                 ScrumBoard.ViewModel.TaskContainer task = ((this._draggingType != null) ? (e.Data.GetData(this._draggingType) as ScrumBoard.ViewModel.TaskContainer) : null);
                 if ((task != null)) {
-                    e.GetPosition(this.mainCanvas);
                     this._dragAdorner.UpdatePosition(e.GetPosition(this.mainCanvas));
                     ScrumBoard.ViewModel.Backlog backlog = list.DataContext as ScrumBoard.ViewModel.Backlog;
                     if (backlog.CanAcceptItem(task)) {
@@ -452,10 +442,7 @@ namespace ScrumBoard.View {
                     this._dragAdorner = null;
                 }
                 e.Handled = true;
-                bool? result = new UserStoryEditor(task) { Owner = this }.ShowDialog();
-
-                if (((result.GetValueOrDefault() == true)
-                            && result.HasValue))
+                if (new UserStoryEditor(task) { Owner = this }.ShowDialog() == true)
                 {
                     backlog.AcceptItem(task);
                 }

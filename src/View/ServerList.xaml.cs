@@ -36,10 +36,7 @@ namespace ScrumBoard.View
         private void OnAddButtonClick(object sender, RoutedEventArgs e)
         {
             ServerSettings serverSettings = new ServerSettings();
-            bool? result = serverSettings.ShowDialog();
-            // A null result already gives false from GetValueOrDefault; only an explicit true adds
-            // the server.
-            if (result.GetValueOrDefault() && result.HasValue)
+            if (serverSettings.ShowDialog() == true)
             {
                 Servers.AddServer(serverSettings.URL);
             }
