@@ -11,7 +11,7 @@ using Demo = ScrumBoard.Model.Demo;
 namespace ScrumBoard.Tests
 {
     /// <summary>
-    /// The jobs on the demo collection (5 to 13 and 15), through the Model and the view models
+    /// The board's features on the demo collection, through the Model and the view models
     /// that touch no WPF type. Each test opens its own copy of the demo data.
     /// </summary>
     public class DemoJobTests
@@ -82,7 +82,7 @@ namespace ScrumBoard.Tests
             return column.Tasks.Select(t => t.Id).ToArray();
         }
 
-        // Job 5: connecting to the demo address.
+        // Connecting to the demo address.
         [Fact]
         public void Connect_DemoAddress_ListsDemoCollectionWithBothProjects()
         {
@@ -106,7 +106,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(new[] { Agile, Scrum }, pc.Projects);
         }
 
-        // Job 5: the Connect dialog's project choice.
+        // The Connect dialog's project choice.
         [Fact]
         public void ConnectDialog_NeedsACheckedProject_AndKeepsTheChoice()
         {
@@ -139,7 +139,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(new[] { Scrum }, new ProjectCollectionItem(pc).Projects.Where(p => p.IsSelected).Select(p => p.Name));
         }
 
-        // Job 6: a project's iterations and the iteration remembered for each project.
+        // A project's iterations and the iteration remembered for each project.
         [Fact]
         public void ChoosingAProject_GivesItsIterations_AndSelectsTheStoredOne()
         {
@@ -168,7 +168,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(Scrum + @"\Iteration 1", iterations.ActiveItem.Descriptor.Path);
         }
 
-        // Jobs 6, 12 and 15: the iteration and product backlogs, ordered, with their texts.
+        // The iteration and product backlogs, ordered, with their texts.
         [Fact]
         public void Backlogs_ListStoriesByStackRank_WithDescriptionAndCriteria()
         {
@@ -195,7 +195,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(new[] { 16, 12, 14, 17 }, product.Items.Select(i => i.Id));
         }
 
-        // Job 7: a story's tasks in the template's three board states.
+        // A story's tasks in the template's three board states.
         [Theory]
         [InlineData(Agile, 1, "Active,Active,Active,Closed,Closed")]
         [InlineData(Scrum, 18, "To Do,To Do,In Progress,Done,Removed")]
@@ -211,7 +211,7 @@ namespace ScrumBoard.Tests
             Assert.All(tasks, t => Assert.Equal(project + @"\Iteration 1", t.Iteration.Path));
         }
 
-        // Job 7: the board's columns, totals and filters.
+        // The board's columns, totals and filters.
         [Fact]
         public void TaskBoard_ShowsColumnsAndTotals_FilteredByUserActivityAndRemoval()
         {
@@ -254,7 +254,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(new[] { 5 }, Ids(board.CompletedTasks));
         }
 
-        // Jobs 8 and 9: moves that each template allows or refuses, and the state they write.
+        // Moves that each template allows or refuses, and the state they write.
         [Fact]
         public void MovingTasks_FollowsTheTemplatesRules()
         {
@@ -290,7 +290,7 @@ namespace ScrumBoard.Tests
             Assert.False(board.InProgressTasks.CanAcceptTask(tasks.Single(t => t.Id == 23)));
         }
 
-        // Job 10: a new task saved with the next free id and linked to its story.
+        // A new task saved with the next free id and linked to its story.
         [Fact]
         public void NewTask_IsSavedWithTheNextFreeId_AndListedUnderItsStory()
         {
@@ -314,7 +314,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(36, pc.NextWorkItemId);
         }
 
-        // Job 11: removing a task in each template.
+        // Removing a task in each template.
         [Theory]
         [InlineData(Agile, 1, 3, "Closed", "Cut")]
         [InlineData(Scrum, 18, 20, "Removed", "Removed from the backlog")]
@@ -333,7 +333,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(TaskState.Completed, item.State);
         }
 
-        // Job 12: a story moved to another iteration takes its active or all of its tasks along.
+        // A story moved to another iteration takes its active or all of its tasks along.
         [Fact]
         public void MovedStory_TakesActiveOrAllTasksAlong()
         {
@@ -354,7 +354,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(new[] { 1, 12, 14 }, pc.GetIterationBacklog().Select(s => s.Id));
         }
 
-        // Job 13: the burndown with dates in progress, past and missing.
+        // The burndown with dates in progress, past and missing.
         [Fact]
         public void Burndown_GivesOneValueADay_UpToTodayOrTheEnd()
         {
@@ -385,7 +385,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(14, pc.GetActiveIterationBurndown().Length);
         }
 
-        // The demo data itself: ids, links, names and texts every job above relies on.
+        // The demo data itself: ids, links, names and texts every test above relies on.
         [Fact]
         public void DemoData_HasUniqueIds_AndTasksThatFitTheirStory()
         {

@@ -11,7 +11,7 @@ using Xunit;
 namespace ScrumBoard.Tests
 {
     /// <summary>
-    /// The TFS jobs (5 to 13 and 15) through Configuration.Connect and the Model's TFS classes, on
+    /// The board's features on TFS, through Configuration.Connect and the Model's TFS classes, on
     /// a stand-in server that each test sets up afresh: an Agile-like and a Scrum-like project.
     /// </summary>
     public class TfsJobTests
@@ -148,7 +148,7 @@ namespace ScrumBoard.Tests
             return string.Join(",", items.OrderBy(i => i.StackRank).Select(i => i.Title));
         }
 
-        // Job 5: connecting lists the collection and its projects.
+        // Connecting lists the collection and its projects.
         [Fact]
         public void Connect_WithTheRightPassword_ListsCollectionAndProjects()
         {
@@ -160,7 +160,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(Users, pc.Users);
         }
 
-        // Job 5: a refused credential, the Windows user and an unknown address.
+        // A refused credential, the Windows user and an unknown address.
         [Theory]
         [InlineData("alice", "wrong", false, 8080, "Unauthorized")]
         [InlineData("Default User", null, false, 8080, "Unauthorized")]
@@ -183,7 +183,7 @@ namespace ScrumBoard.Tests
             }
         }
 
-        // Job 6: the iteration tree, and the backlogs of each template, by rank, or their bugs.
+        // The iteration tree, and the backlogs of each template, by rank, or their bugs.
         [Theory]
         [InlineData("Agile", "Sprint 1,Sprint 2", "Sign out,Log in", "Profile,Search", "Crash on login", "Typo")]
         [InlineData("Scrum", "Release 1", "Cart,Checkout", "Wishlist", "Wrong total", "Slow page")]
@@ -210,7 +210,7 @@ namespace ScrumBoard.Tests
             }
         }
 
-        // Job 15: the description and acceptance criteria of each template and of a bug, plain
+        // The description and acceptance criteria of each template and of a bug, plain
         // text encoded, empty fields empty.
         [Theory]
         [InlineData("Agile", "Log in", "<pre style='word-wrap:break-word;font-family:sans-serif';>Users sign in &amp; out.</pre>", "")]
@@ -234,7 +234,7 @@ namespace ScrumBoard.Tests
             }
         }
 
-        // Job 7: an item's tasks in the three columns, removed ones hidden.
+        // An item's tasks in the three columns, removed ones hidden.
         [Theory]
         [InlineData("Agile", "Design form", "Code form", "Review form", "Remaining Work: 4", "Remaining Work: 3")]
         [InlineData("Scrum", "Add button", "Call bank", "Write receipt", "Remaining Work: 2", "Remaining Work: 5")]
@@ -252,7 +252,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(project == "Scrum", tasks.Any(t => t.IsRemoved && t.State == TaskState.Completed));
         }
 
-        // Job 7: an in-progress task last changed days ago is stale; one changed now is not.
+        // An in-progress task last changed days ago is stale; one changed now is not.
         [Theory]
         [InlineData("Agile", "Code form")]
         [InlineData("Scrum", "Call bank")]
@@ -270,7 +270,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(WeekManager.Instance.GetWorkingDays(changed) + " days stale", task.ShortInfo);
         }
 
-        // Jobs 8 and 9: a move each template allows (saved with its state) and one it refuses.
+        // A move each template allows (saved with its state) and one it refuses.
         [Theory]
         [InlineData("Agile", "Code form", TaskState.Completed, true, "Closed", "Completed")]
         [InlineData("Agile", "Code form", TaskState.NotStarted, false, "Active", "New")]
@@ -301,7 +301,7 @@ namespace ScrumBoard.Tests
             }
         }
 
-        // Job 9: progress of an in-progress task saved and read back; a refused value is dropped.
+        // Progress of an in-progress task saved and read back; a refused value is dropped.
         [Theory]
         [InlineData("Agile", "Code form")]
         [InlineData("Scrum", "Call bank")]
@@ -336,7 +336,7 @@ namespace ScrumBoard.Tests
             Assert.Equal("Testing", task.Activity);
         }
 
-        // Job 10: a new task saved and linked as the item's child; an empty title is refused.
+        // A new task saved and linked as the item's child; an empty title is refused.
         [Theory]
         [InlineData("Agile")]
         [InlineData("Scrum")]
@@ -365,7 +365,7 @@ namespace ScrumBoard.Tests
             Assert.Contains("Write docs", TasksIn(pc, pc.ActiveIteration.Path));
         }
 
-        // Job 11: removing a task in each template.
+        // Removing a task in each template.
         [Theory]
         [InlineData("Agile", "Design form", "Closed", "Cut")]
         [InlineData("Scrum", "Add button", "Removed", "Removed from the backlog")]
@@ -385,7 +385,7 @@ namespace ScrumBoard.Tests
             Assert.DoesNotContain(removed, board.CompletedTasks.Tasks);
         }
 
-        // Job 12: an item moved to another iteration takes its active tasks or all of them along.
+        // An item moved to another iteration takes its active tasks or all of them along.
         [Theory]
         [InlineData(true, "Code form,Design form")]
         [InlineData(false, "Code form,Design form,Review form")]
@@ -405,7 +405,7 @@ namespace ScrumBoard.Tests
             Assert.Equal(moved, TasksIn(pc, target.Path));
         }
 
-        // Job 13: the burndown of an iteration from revisions saved over several days.
+        // The burndown of an iteration from revisions saved over several days.
         [Fact]
         public void Burndown_SumsTheRemainingWorkOfEachDay()
         {

@@ -10,7 +10,7 @@ using Xunit;
 namespace ScrumBoard.Tests
 {
     /// <summary>
-    /// The update check against a version file served on this machine (job 16).
+    /// The update check against a version file served on this machine.
     /// </summary>
     public class UpdateTests
     {
