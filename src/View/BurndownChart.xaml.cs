@@ -128,7 +128,7 @@ namespace ScrumBoard.View
             double gridLineThickness = 0.5;
             DoubleCollection dashCollection = new DoubleCollection(new double[] { 4, 2 });
 
-            CultureInfo enUSCulture = System.Globalization.CultureInfo.GetCultureInfo("en");
+            CultureInfo englishCulture = System.Globalization.CultureInfo.GetCultureInfo("en");
             
             // operate with the chart data to draw the horizontal grid
             float maxLoad = _iteration.BurndownData.Max(d => d.Item2);
@@ -191,7 +191,7 @@ namespace ScrumBoard.View
                 Canvas.SetLeft(datelabel, currentX - 15);
                 // Date labels are rotated so that neighbouring dates do not overlap.
                 datelabel.RenderTransform = new RotateTransform(-45);
-                datelabel.Text = isToday ? "Today" : date.Date.ToString("d MMM", enUSCulture);
+                datelabel.Text = isToday ? "Today" : date.Date.ToString("d MMM", englishCulture);
                 if (isToday)
                     datelabel.Foreground = todayBrush;
                 this.chartCanvas.Children.Add(datelabel);
